@@ -1,0 +1,12 @@
+namespace MySqlDAL
+{
+    /// <summary>
+    /// 日志类别
+    /// </summary>
+    public enum LogNetType
+    {
+        Commom = 1,
+        OnlinePay = 2,
+        Sql = 3
+    }
+}

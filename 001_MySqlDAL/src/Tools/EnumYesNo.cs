@@ -1,0 +1,8 @@
+namespace MySqlDAL.Tools
+{
+    public enum EnumYesNo
+    {
+        是 = 1,
+        否 = 0
+    }
+}

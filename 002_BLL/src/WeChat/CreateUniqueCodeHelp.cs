@@ -1,0 +1,34 @@
+using System;
+
+namespace BLL.WeChat
+{
+    public class CreateUniqueCodeHelp
+    {
+        public CreateUniqueCodeHelp()
+        {
+        }
+
+        private static object yasLock = new object();
+
+        /// <summary>
+        /// 获取订单号   
+        /// </summary>  
+        /// <returns></returns>  
+        public static string GetPayUniqueCode()
+        {
+            string code = "";
+            // The lock only serializes callers in this process; uniqueness across servers is not
+            // covered.
+            lock (yasLock)
+            {
+                // A new Random per call is seeded from the clock, so calls in the same tick can
+                // draw the same number.
+                Random ran = new Random();
+                // Example: 20240101120000123 plus 0 to 99999, unpadded, so the length varies from
+                // 18 to 22 characters.
+                code = DateTime.Now.ToString("yyyyMMddHHmmssfff") + ((int)(ran.NextDouble() * 1000 * 100)).ToString();
+            }
+            return code;
+        }
+    }
+}
