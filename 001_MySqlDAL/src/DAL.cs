@@ -8,7 +8,7 @@ using System.Linq;
 
 namespace MySqlDAL
 {
-	public partial class DAL
+	public partial class DAL : BaseDAL
 	{
 		public DataTable Get_GoodsAddress(string userid, string GoodsAddress, string CgType)
 		{
@@ -243,7 +243,7 @@ namespace MySqlDAL
 		/// table or no rows. Callers therefore see null for "no row" and the helper's string form
 		/// for a row whose value is NULL.
 		/// </summary>
-		private static string GetScalar(string commandText, SqlParameter[] parameters)
+		private string GetScalar(string commandText, SqlParameter[] parameters)
 		{
 			DataTable dataTable = SqlHelper.GetDataTable(commandText, CommandType.Text, parameters);
 			if (dataTable == null || dataTable.Rows.Count == 0)

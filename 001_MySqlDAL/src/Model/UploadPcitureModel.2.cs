@@ -3,7 +3,7 @@ namespace MySqlDAL.Model
     /// <summary>
     /// Picture tied to one stock-out detail line through CKID.
     /// </summary>
-    public class UploadPcitureModel
+    public partial class UploadPcitureModel
     {
         /// <summary>
         /// 图片id

@@ -4,7 +4,7 @@ namespace MySqlDAL.Model
     /// AddName and IsCheck carry the meanings given in their comments, not what the names suggest.
     /// IsCheck holds "true" or "false" as text.
     /// </summary>
-    public class UploadPcitureModel
+    public partial class UploadPcitureModel
     {
         /// <summary>
         /// 企业
