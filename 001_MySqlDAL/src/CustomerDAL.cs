@@ -4,14 +4,14 @@ using System.Data.SqlClient;
 namespace MySqlDAL
 {
     /// <summary>
-    /// 客户端（商户）数据访问
+    /// 客户端（商户）数据访问；与销售端相同的方法沿用 DAL 的
     /// </summary>
-    public partial class CustomerDAL : BaseDAL
+    public partial class CustomerDAL : DAL
     {
         /// <summary>
-        /// 商户账号 获取授权码
+        /// 商户账号 获取授权码（DAL.CustomerCodeReturn 在 SysUser 查不到时回落到这里）
         /// </summary>
-        public string CustomerCodeReturn(string userid)
+        public new string CustomerCodeReturn(string userid)
         {
             string commandText = "select CustomerCode from ClientAccountInfo where AccountNo=@AccountNo";
             SqlParameter[] parameters = new SqlParameter[1]
