@@ -1,0 +1,50 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Web;
+
+namespace Web
+{
+    /// <summary>
+    /// 接口入口：/{类名}/{方法名}，表单或查询字段按参数名传入 BLL 的公开方法，原样返回其字符串
+    /// </summary>
+    public class EntryHandler : IHttpHandler
+    {
+        private static readonly string[] Services = { "MysqlBLL", "CustomerBLL", "GoodBLL", "WxHelpBLL" };
+
+        public bool IsReusable { get { return true; } }
+
+        public void ProcessRequest(HttpContext context)
+        {
+            string[] parts = context.Request.Path.Trim('/').Split('/');
+            Type service = parts.Length == 2 && Services.Contains(parts[0]) ? Type.GetType("BLL." + parts[0] + ", BLL") : null;
+            MethodInfo method = service == null ? null : service.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)
+                .Where(m => m.Name == parts[1] && m.ReturnType == typeof(string))
+                .OrderByDescending(m => m.GetParameters().Count(p => Field(context, p.Name) != null))
+                .FirstOrDefault();
+            if (method == null)
+            {
+                context.Response.StatusCode = 404;
+                return;
+            }
+            object[] args = method.GetParameters().Select(p => Bind(p, Field(context, p.Name))).ToArray();
+            context.Response.ContentType = "application/json; charset=utf-8";
+            context.Response.Write((string)method.Invoke(Activator.CreateInstance(service), args));
+        }
+
+        private static string Field(HttpContext context, string name)
+        {
+            return context.Request.Form[name] ?? context.Request.QueryString[name];
+        }
+
+        private static object Bind(ParameterInfo p, string value)
+        {
+            if (value == null)
+            {
+                return p.HasDefaultValue ? p.DefaultValue : (p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null);
+            }
+            return Convert.ChangeType(value, p.ParameterType, CultureInfo.InvariantCulture);
+        }
+    }
+}
