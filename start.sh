@@ -24,7 +24,7 @@ for f in "$@"; do data+=(--data "$(readlink -f "$f")"); done
 redis-server --bind 127.0.0.1 --port 6379 --save "" --appendonly no --notify-keyspace-events Ex \
   --daemonize yes --pidfile "$run/redis.pid" --logfile "$run/redis.log"
 # SQL_STANDIN
-# WECHAT_STANDIN
+dotnet stubs/WeChat/bin/Debug/net10.0/WeChat.dll 18931 >"$run/wechat.log" 2>&1 & echo $! >"$run/wechat.pid"
 MONO_IOMAP=all fastcgi-mono-server4 /applications=/:"$root/003_Web/" /socket=tcp:127.0.0.1:9000 \
   >"$run/fastcgi.log" 2>&1 & echo $! >"$run/fastcgi.pid"
 cat >"$run/nginx.conf" <<CONF

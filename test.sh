@@ -3,4 +3,13 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build Wholesale.sln -nologo -v q
+# WeChat API stand-in on 127.0.0.1 (tests' WxApiBaseUrl), stopped on exit.
+dotnet stubs/WeChat/bin/Debug/net10.0/WeChat.dll 18931 >/dev/null &
+WX_PID=$!
+# SQL Server stand-in on 127.0.0.1 (tests' ConnectionString), a fresh database from the schema, stopped on exit.
+dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll --port 14330 --schema 001_MySqlDAL/sql/schema.sql >/dev/null &
+SQL_PID=$!
+trap 'kill $WX_PID $SQL_PID 2>/dev/null || true' EXIT
+for _ in $(seq 50); do (echo >/dev/tcp/127.0.0.1/18931) 2>/dev/null && break; sleep 0.2; done
+for _ in $(seq 50); do (echo >/dev/tcp/127.0.0.1/14330) 2>/dev/null && break; sleep 0.2; done
 dotnet test tests/Tests.csproj --no-build -nologo

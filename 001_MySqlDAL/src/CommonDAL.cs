@@ -862,6 +862,11 @@ namespace MySqlDAL
                         sb.Append(" is not null");
                         ifAddParameter = false;
                     }
+                    else if (item.ColumnWhereType == DataHelper.ToStringNew(MoreQueryEnum.AddDateLike))
+                    {
+                        // Same day as the value, whatever the time of day.
+                        sb.Append(" is not null and DATEDIFF(DAY, " + item.ColumnName + ", " + tempParameterName + ") = 0");
+                    }
 
                     // An unknown ColumnWhereType appends the column with no operator and still
                     // adds a parameter.

@@ -73,6 +73,10 @@ namespace MySqlDAL
                 log4net.ILog log = log4net.LogManager.GetLogger("loginfo_sql");
                 log.Info(info);
             }
+            else if (logNetType == LogNetType.INFO)
+            {
+                WriteLog(info);
+            }
         }
 
         /// <summary>

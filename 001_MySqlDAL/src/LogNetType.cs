@@ -7,6 +7,7 @@ namespace MySqlDAL
     {
         Commom = 1,
         OnlinePay = 2,
-        Sql = 3
+        Sql = 3,
+        INFO = 4
     }
 }

@@ -22,6 +22,7 @@ namespace MySqlDAL
         desc = 15,
         Page = 16,
         PageSize = 17,
-        SkipSize = 18
+        SkipSize = 18,
+        AddDateLike = 19
     }
 }

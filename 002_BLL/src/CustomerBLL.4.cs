@@ -6,8 +6,6 @@ using System.Linq;
 using MySqlDAL;
 using MySqlDAL.CommonModel;
 using MySqlDAL.CustomerModel;
-using MySqlDAL.ServiceModel;
-using static BLL.LoginBLL;
 
 
 namespace BLL

@@ -5,6 +5,8 @@ using System.Linq;
 using System.Text;
 using System.Data;
 using MySqlDAL;
+using CommonModel = MySqlDAL.CommonModel;
+using CustomerModel = MySqlDAL.CustomerModel;
 
 namespace BLL
 {
@@ -416,10 +418,10 @@ namespace BLL
                 }
                 CommonModel.PutOrderInfoJson jsonOrder = Tools.JsonToModel2Single<CommonModel.PutOrderInfoJson>(OrderJson);
                 List<MoreQueryCondition> lstQuery = new List<MoreQueryCondition>();
-                lstQuery.Add(new MoreQueryCondition() { ColumnName = "Inventory", ColumnWhereType = MoreQueryEnum.Inventory.ToString(), Type = MoreQueryEnum.NumberStr.ToString(), Value = "0" });
+                lstQuery.Add(new MoreQueryCondition() { ColumnName = "Inventory", ColumnWhereType = MoreQueryEnum.whereGreaterThan.ToString(), Value = "0" });
                 lstQuery.Add(new MoreQueryCondition() { ColumnName = "CustomerCode", Value = _CustomerCode });
                 lstQuery.Add(new MoreQueryCondition() { ColumnName = "ClientNo", Value = jsonOrder.ClientNo });
-                lstQuery.Add(new MoreQueryCondition() { ColumnName = "ID", Type = MoreQueryEnum.orderby.ToString(), Value = MoreQueryEnum.no.ToString() });
+                lstQuery.Add(new MoreQueryCondition() { ColumnName = "ID", Type = MoreQueryEnum.order.ToString(), Value = MoreQueryEnum.asc.ToString() });
                 string[] cols = new string[] { "ID", "GoodsCode", "GoodsName", "CategoryName", "DictContent", "LotNumber", "Inventory", "SalePrice" };
                 DataTable dt = CDAL.CommonSingleTableList("ClientAccountInventoryView", lstQuery, cols);
                 if (dt.Rows.Count > 0)
@@ -468,9 +470,9 @@ namespace BLL
                 List<MoreQueryCondition> lstQuery = new List<MoreQueryCondition>();
                 string TableName = "ClientAccountStockTicket";
                 if (InOrOut == "QH") TableName = "ClientAccountCarryTicket";
-                lstQuery.Add(new MoreQueryCondition() { Type = MoreQueryEnum.orderby.ToString(), ColumnName = "AddDate", Value = MoreQueryEnum.no.ToString() });
-                lstQuery.Add(new MoreQueryCondition() { Type = MoreQueryEnum.limit.ToString(), ColumnWhereType = MoreQueryEnum.skipsize.ToString(), Value = PageSize });
-                lstQuery.Add(new MoreQueryCondition() { Type = MoreQueryEnum.limit.ToString(), ColumnWhereType = MoreQueryEnum.pagesize.ToString(), Value = SkipSize });
+                lstQuery.Add(new MoreQueryCondition() { Type = MoreQueryEnum.order.ToString(), ColumnName = "AddDate", Value = MoreQueryEnum.asc.ToString() });
+                lstQuery.Add(new MoreQueryCondition() { Type = MoreQueryEnum.Page.ToString(), ColumnWhereType = MoreQueryEnum.SkipSize.ToString(), Value = SkipSize });
+                lstQuery.Add(new MoreQueryCondition() { Type = MoreQueryEnum.Page.ToString(), ColumnWhereType = MoreQueryEnum.PageSize.ToString(), Value = PageSize });
                 string[] cols = new string[] {"ID", "AddDate", "SysTicketCode", "TicTicketCode", "ClientNo", "ClientName", "ClientArea", "AccountNo", "TicketType", "TotalQty", "TotalSaleAmount", "TotalServiceCharge", "TotalTrueServiceCharge", "TotalDiscountAmount", "TotalMoney", "TicState", "Note", "Auditor1", "Auditor1Time", "Auditor1Result", "Auditor1Note" };
                 DataTable dt = CDAL.CommonSingleTableList(TableName, lstQuery, cols);
                 A_ReturnModelInfoWhenDataTable(dt, ret);

@@ -5,6 +5,8 @@ using System.Text;
 using System.Data;
 using System.Collections;
 using MySqlDAL;
+using CommonModel = MySqlDAL.CommonModel;
+using CustomerModel = MySqlDAL.CustomerModel;
 using System.Web;
 using Newtonsoft.Json.Linq;
 

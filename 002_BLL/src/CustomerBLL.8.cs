@@ -5,6 +5,7 @@ using System.Linq;
 using System.Collections;
 using System.Data;
 using MySqlDAL;
+using CommonModel = MySqlDAL.CommonModel;
 using System.Web.Script.Serialization;
 
 namespace BLL
@@ -20,7 +21,7 @@ namespace BLL
             {
                 if (dtDetail.Rows.Count > 0)
                 {
-                    Dictionary<string, List<CommonModel.LabRelateInfoModel>> dicLab = BLL.GetAllLabRelateInfo(CommonModel.EnumLabType.GoodsLab);
+                    Dictionary<string, List<CommonModel.LabRelateInfoModel>> dicLab = BLL.GetAllLabRelateInfo(CommonModel.EnumLabType.货物名);
                     foreach (DataRow dr in dtDetail.Rows)
                     {
                         GoodsDetailsModel model = new GoodsDetailsModel();

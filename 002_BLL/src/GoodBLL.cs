@@ -1,4 +1,6 @@
 using MySqlDAL;
+using CommonModel = MySqlDAL.CommonModel;
+using ClassQueryModel = MySqlDAL.ClassQueryModel;
 using MySqlDAL.CommonModel;
 using System;
 using System.Collections;
@@ -94,7 +96,7 @@ namespace BLL
                 string CurrentAccountType_area = GetClientArea(userid, _CustomerCode);
                 //根据商品一级分类获取二级分类
                 DataTable dt = _GoodDAL.GetGoodsCategoryByArea(CurrentAccountType_area, ParentCagegoryName);
-                Dictionary<string, List<CommonModel.LabRelateInfoModel>> dicLab = GetAllLabRelateInfo(CommonModel.EnumLabType.CagegoryLab);
+                Dictionary<string, List<CommonModel.LabRelateInfoModel>> dicLab = GetAllLabRelateInfo(CommonModel.EnumLabType.二级类);
                 List<CommonModel.CategoryInfoModel> list = new List<CommonModel.CategoryInfoModel>();
                 foreach (DataRow item in dt.Rows)
                 {
@@ -195,7 +197,7 @@ namespace BLL
                 //总销量
                 DataTable dtCount = _GoodDAL.GetGoodsSalesVolume("");
                 //获取全部商品标签
-                Dictionary<string, List<CommonModel.LabRelateInfoModel>> dicLab = GetAllLabRelateInfo(CommonModel.EnumLabType.GoodsLab);
+                Dictionary<string, List<CommonModel.LabRelateInfoModel>> dicLab = GetAllLabRelateInfo(CommonModel.EnumLabType.货物名);
                
                 List<GoodsInfoModel> list = new List<GoodsInfoModel>();
                 foreach (DataRow item in dt.Rows)
@@ -257,7 +259,7 @@ namespace BLL
                 //总销量
                 DataTable dtCount = _GoodDAL.GetGoodsSalesVolume("");
                 //获取全部商品标签
-                Dictionary<string, List<CommonModel.LabRelateInfoModel>> dicLab = GetAllLabRelateInfo(CommonModel.EnumLabType.GoodsLab);
+                Dictionary<string, List<CommonModel.LabRelateInfoModel>> dicLab = GetAllLabRelateInfo(CommonModel.EnumLabType.货物名);
 
                 List<GoodsInfoModel> list = new List<GoodsInfoModel>();
                 foreach (DataRow item in dt.Rows)
@@ -456,7 +458,7 @@ namespace BLL
                 string CurrentAccountType_area = GetClientArea(userid, _CustomerCode);
                 dt = _GoodDAL.GetGoodDetail(GoodsCode, CurrentAccountType_area);
                 //获取全部商品标签
-                Dictionary<string, List<CommonModel.LabRelateInfoModel>> dicLab = GetAllLabRelateInfo(CommonModel.EnumLabType.GoodsLab);
+                Dictionary<string, List<CommonModel.LabRelateInfoModel>> dicLab = GetAllLabRelateInfo(CommonModel.EnumLabType.货物名);
 
                 if (dt != null && dt.Rows.Count > 0)
                 {
@@ -528,7 +530,7 @@ namespace BLL
                 //总销量
                 DataTable dtCount = _GoodDAL.GetGoodsSalesVolume("");
                 //获取全部商品标签
-                Dictionary<string, List<CommonModel.LabRelateInfoModel>> dicLab = GetAllLabRelateInfo(CommonModel.EnumLabType.GoodsLab);
+                Dictionary<string, List<CommonModel.LabRelateInfoModel>> dicLab = GetAllLabRelateInfo(CommonModel.EnumLabType.货物名);
 
                 List<GoodsInfoModel> list = new List<GoodsInfoModel>();
                 foreach (DataRow item in dt.Rows)

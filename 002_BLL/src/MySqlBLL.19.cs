@@ -4,7 +4,6 @@ using System.Linq;
 using System.Collections;
 using System.Data;
 using System.Diagnostics;
-using MySqlDAL.StateModel;
 using MySqlDAL;
 using StackExchange.Redis;
 using MySqlDAL.ClassQueryModel;
@@ -653,7 +652,7 @@ namespace BLL
                 {
                     Hashtable htWhere = new Hashtable()
                               {
-                                    { "IsEnable",Tools.EnumYesNo.是.ToString()},
+                                    { "IsEnable",MySqlDAL.Tools.EnumYesNo.是.ToString()},
                                     { "CustomerCode",_CustomerCode},
                               };
                     string[] selField = new string[]

@@ -459,15 +459,6 @@ namespace BLL
             return sql;
         }
 
-        private static string EscapeSqlValue(string value)
-        {
-            if (value == null)
-            {
-                return null;
-            }
-            return value.Replace("\\", "\\\\").Replace("'", "''");
-        }
-
         private decimal Get_NewPrice(decimal BasePrice, string ChangeType, string FixedOrPercent, decimal Numerical)
         {
             decimal UnitPrice = 0;
@@ -739,7 +730,7 @@ namespace BLL
                 htIns["ErrorJson"] = Tools.ModelToJson(model);
                 CDAL.CommonInsert("CompanyAutoHandleRecord", htIns);
 
-                LogNet.WriteLog(stringBuilder.ToString(), LogNetType.PayLog);
+                LogNet.WriteLog(stringBuilder.ToString(), LogNetType.OnlinePay);
                 PushOrderHandMsg(returnModel, mesage);
             }
         }
@@ -868,7 +859,7 @@ namespace BLL
                 htIns["AddTime"] = DateTime.Now;
                 htIns["ErrorJson"]="";
                 CDAL.CommonInsert("CompanyAutoHandleRecord", htIns);
-                LogNet.WriteLog(stringBuilder.ToString(), LogNetType.PayLog);
+                LogNet.WriteLog(stringBuilder.ToString(), LogNetType.OnlinePay);
                 if (IsDoingSomething)
                 {
                     PushOrderHandMsg(returnModel, mesage);

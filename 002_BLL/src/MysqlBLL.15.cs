@@ -288,8 +288,9 @@ namespace BLL
                 List<MoreQueryCondition> listCondition = new List<MoreQueryCondition>()
                 {
                     new MoreQueryCondition(){ ColumnName="CustomerCode",Value=_CustomerCode},
-                    new MoreQueryCondition(){ ColumnName="AddTime",ColumnWhereType=MoreQueryEnum.进行比较大于或等于.ToString() ,Value=DateTime.Now.Date.ToString()},
-                    new MoreQueryCondition(){ ColumnName="AddTime",Type=MoreQueryEnum.倒序排列.ToString(),Value=MoreQueryEnum.最新15条.ToString() },
+                    new MoreQueryCondition(){ ColumnName="AddTime",ColumnWhereType=MoreQueryEnum.whereGreaterEqualTo.ToString() ,Value=DateTime.Now.Date.ToString()},
+                    new MoreQueryCondition(){ ColumnName="AddTime",Type=MoreQueryEnum.order.ToString(),Value=MoreQueryEnum.desc.ToString() },
+                    new MoreQueryCondition(){ Type=MoreQueryEnum.Page.ToString(),ColumnWhereType=MoreQueryEnum.PageSize.ToString(),Value="15" },
                 };
                 DataTable dt = CDAL.CommonSingleTableList("CompanyAutoHandleRecord", listCondition, null);
                 A_ReturnModelInfoWhenDataTable(dt, rModel);
@@ -431,8 +432,9 @@ namespace BLL
                 {
                     new MoreQueryCondition(){ ColumnName="CustomerCode",Value=_CustomerCode},
                     new MoreQueryCondition(){ ColumnName="IsEnable",Value="是"},
-                    new MoreQueryCondition(){ ColumnName="FilDate",ColumnWhereType=MoreQueryEnum.进行比较大于或等于.ToString() ,Value=DateTime.Now.Date.ToString()},
-                    new MoreQueryCondition(){ ColumnName="FilDate",Type=MoreQueryEnum.倒序排列.ToString(),Value=MoreQueryEnum.最新50条.ToString() },
+                    new MoreQueryCondition(){ ColumnName="FilDate",ColumnWhereType=MoreQueryEnum.whereGreaterEqualTo.ToString() ,Value=DateTime.Now.Date.ToString()},
+                    new MoreQueryCondition(){ ColumnName="FilDate",Type=MoreQueryEnum.order.ToString(),Value=MoreQueryEnum.desc.ToString() },
+                    new MoreQueryCondition(){ Type=MoreQueryEnum.Page.ToString(),ColumnWhereType=MoreQueryEnum.PageSize.ToString(),Value="50" },
                 };
                 DataTable dt = CDAL.CommonSingleTableList("CommanyAutoHandFiltration", listCondition, null);
                 A_ReturnModelInfoWhenDataTable(dt, rModel);
@@ -695,16 +697,6 @@ namespace BLL
                 rModel.isok = "fail";
                 return Tools.ModelToJson<ReturnModel>(rModel);
             }
-        }
-
-        /// <summary>
-        /// 转义拼入SQL语句的字符串值
-        /// </summary>
-        private static string EscapeSqlValue(string value)
-        {
-            // MySQL treats backslash as an escape character by default, so backslashes are doubled
-            // as well as single quotes. A null value is written as an empty string.
-            return value == null ? "" : value.Replace("\\", "\\\\").Replace("'", "''");
         }
 
 

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using BLL.OtherHelper;
 using System.Data.SqlClient;
 using MySqlDAL.Model;
 namespace BLL
@@ -376,11 +375,12 @@ namespace BLL
                     DataHelper.ToDateTicketString("RK"), 3, new Hashtable() { { "CustomerCode", _CustomerCode } }));
 
                 var _DirInTicket = new Dictionary<string, string>();
+                var c = new ca { list = list, now = now, dtReturnTotal = dtReturnTotal, returnGoodsModel_Total = returnGoodsModel_Total, _SQLpre = _SQLpre };
                 if (totalmoney_BS > 0)
                 {
                     _DirInTicket["BSTicket"] = DataHelper.ToDateTicketString("RK") + inCode.ToString("00000");
                     _DirInTicket["BSTicTicket"] = DataHelper.ToDateTicketString("RK") + inCodeTic.ToString("000");
-                    A_CommonInsertInTrueTicket(totalmoney_BS, _DirInTicket["BSTicket"], _DirInTicket["BSTicTicket"], "BS");
+                    A_CommonInsertInTrueTicket(totalmoney_BS, _DirInTicket["BSTicket"], _DirInTicket["BSTicTicket"], "BS", ref c);
                     inCode++;
                     inCodeTic++;
                 }
@@ -388,7 +388,7 @@ namespace BLL
                 {
                     _DirInTicket["RKTicket"] = DataHelper.ToDateTicketString("RK") + inCode.ToString("00000");
                     _DirInTicket["RKTicTicket"] = DataHelper.ToDateTicketString("RK") + inCodeTic.ToString("000");
-                    A_CommonInsertInTrueTicket(totalmoney_RK, _DirInTicket["RKTicket"], _DirInTicket["RKTicTicket"], "RK");
+                    A_CommonInsertInTrueTicket(totalmoney_RK, _DirInTicket["RKTicket"], _DirInTicket["RKTicTicket"], "RK", ref c);
                     inCode++;
                     inCodeTic++;
                 }
@@ -396,7 +396,7 @@ namespace BLL
                 {
                     _DirInTicket["TGTicket"] = DataHelper.ToDateTicketString("RK") + inCode.ToString("00000");
                     _DirInTicket["TGTicTicket"] = DataHelper.ToDateTicketString("RK") + inCodeTic.ToString("000");
-                    A_CommonInsertInTrueTicket(totalmoney_TG, _DirInTicket["TGTicket"], _DirInTicket["TGTicTicket"], "TG");
+                    A_CommonInsertInTrueTicket(totalmoney_TG, _DirInTicket["TGTicket"], _DirInTicket["TGTicTicket"], "TG", ref c);
                     inCode++;
                     inCodeTic++;
                 }
@@ -404,7 +404,7 @@ namespace BLL
                 {
                     _DirInTicket["XsfzTicket"] = DataHelper.ToDateTicketString("RK") + inCode.ToString("00000");
                     _DirInTicket["XsfzTicTicket"] = DataHelper.ToDateTicketString("RK") + inCodeTic.ToString("000");
-                    A_CommonInsertInTrueTicket(totalmoney_Xsfz, _DirInTicket["XsfzTicket"], _DirInTicket["XsfzTicTicket"], "Xsfz");
+                    A_CommonInsertInTrueTicket(totalmoney_Xsfz, _DirInTicket["XsfzTicket"], _DirInTicket["XsfzTicTicket"], "Xsfz", ref c);
                     inCode++;
                     inCodeTic++;
                 }
@@ -415,19 +415,19 @@ namespace BLL
                     var rd = returnGoodsModel_Detail.FirstOrDefault(x => x.ID == DataHelper.ToInt(_drDetail["ID"]));
                     if (rd.CgRkNum > 0)
                     {
-                        B_CommonInsertInTrueTicketDetail(rd.CgRkNum, _DirInTicket["RKTicket"], _DirInTicket["RKTicTicket"], _drDetail, i, "RK", valueKY);
+                        B_CommonInsertInTrueTicketDetail(rd.CgRkNum, _DirInTicket["RKTicket"], _DirInTicket["RKTicTicket"], _drDetail, i, "RK", valueKY, ref c);
                     }
                     if (rd.CgBsNum > 0)
                     {
-                        B_CommonInsertInTrueTicketDetail(rd.CgBsNum, _DirInTicket["BSTicket"], _DirInTicket["BSTicTicket"], _drDetail, i, "BS", valueBS);
+                        B_CommonInsertInTrueTicketDetail(rd.CgBsNum, _DirInTicket["BSTicket"], _DirInTicket["BSTicTicket"], _drDetail, i, "BS", valueBS, ref c);
                     }
                     if (rd.CgTgNum > 0)
                     {
-                        B_CommonInsertInTrueTicketDetail(rd.CgTgNum, _DirInTicket["TGTicket"], _DirInTicket["TGTicTicket"], _drDetail, i, "TG", valueTG);
+                        B_CommonInsertInTrueTicketDetail(rd.CgTgNum, _DirInTicket["TGTicket"], _DirInTicket["TGTicTicket"], _drDetail, i, "TG", valueTG, ref c);
                     }
                     if (rd.CgXsFzNum > 0)
                     {
-                        B_CommonInsertInTrueTicketDetail(rd.CgXsFzNum, _DirInTicket["XsfzTicket"], _DirInTicket["XsfzTicTicket"], _drDetail, i, "Xsfz", valueXsfz);
+                        B_CommonInsertInTrueTicketDetail(rd.CgXsFzNum, _DirInTicket["XsfzTicket"], _DirInTicket["XsfzTicTicket"], _drDetail, i, "Xsfz", valueXsfz, ref c);
                     }
                     if (totalmoney_RK + totalmoney_TG > 0)
                     {

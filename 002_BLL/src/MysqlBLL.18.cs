@@ -627,7 +627,7 @@ namespace BLL
                 MoreQueryConditions.Add(new MoreQueryCondition()
                 {
                     ColumnName = "kcQty",
-                    ColumnWhereType = MoreQueryEnum.ValueGreaterZero.ToString(),
+                    ColumnWhereType = MoreQueryEnum.whereGreaterThan.ToString(),
                     Value = "0"
                 });
 
@@ -668,7 +668,7 @@ namespace BLL
                            }).ThenBy(x => x.Field<string>("GoodsName")).ToList();
 
                 #region 获取库位信息
-                var loctionDt = DAL.GoodsLocationGetList();
+                var loctionDt = DAL.GoodsLocationGetList("", "", 0, "", "");
                 var first = loctionDt.AsEnumerable().GroupBy(x => new
                 {
                     GoodsName = x.Field<string>("GoodsName"),

@@ -5,9 +5,7 @@ using System.Collections;
 using MySqlDAL;
 using MySqlDAL.Model;
 using MySqlDAL.ClassQueryModel;
-using MySqlDAL.ClassReturnModel;
 using BLL.OnlinePay;
-using BLL.WxProject;
 namespace BLL
 {
     public partial class MysqlBLL

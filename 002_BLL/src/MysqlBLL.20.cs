@@ -291,7 +291,7 @@ namespace BLL
         /// c.dtReturnTotal, so that table must hold at least one row. The first audit is filled in
         /// with the same user and time as the record.
         /// </summary>
-        private void ff(decimal Qty, string TicketCode, string TicTicketCode, string Type, ref ca c)
+        private void A_CommonInsertInTrueTicket(decimal Qty, string TicketCode, string TicTicketCode, string Type, ref ca c)
         {
             c.list.Add(CDAL.CommonInsert_ReturnBathSql("WarehouseInTrueTicket", new Hashtable
             {
@@ -359,7 +359,7 @@ namespace BLL
         /// c._SQLpre[8] and Type, so each detail line in one batch keeps its own key. LotNumber is
         /// c.now as eight digits, year, month, day. Amount is always 0.
         /// </summary>
-        private void fg(decimal Qty, string TicketCode, string TicTicketCode, DataRow _drDetail, int i, string Type, int StoreID, ref ca c)
+        private void B_CommonInsertInTrueTicketDetail(decimal Qty, string TicketCode, string TicTicketCode, DataRow _drDetail, int i, string Type, int StoreID, ref ca c)
         {
             c.list.Add(CDAL.CommonInsert_ReturnBathSql("WarehouseInTrueTicketDetail", new Hashtable
             {
@@ -426,14 +426,30 @@ namespace BLL
         /// Returns the parent category name of the first row matching ClientNo, or an empty string
         /// when no row matches.
         /// </summary>
-        private static string fh(string ClientNo, ref cf c)
+        private static string GetClientNoByChannel(string ClientNo, ref DataTable dt_ParentCagegoryName)
         {
-            DataRow dataRow = c.dt_ParentCagegoryName.AsEnumerable().FirstOrDefault((DataRow x) => x.Field<string>("ClientNo") == ClientNo);
+            DataRow dataRow = dt_ParentCagegoryName.AsEnumerable().FirstOrDefault((DataRow x) => x.Field<string>("ClientNo") == ClientNo);
             if (dataRow != null)
             {
                 return DataHelper.ToStringNew(dataRow["ParentCagegoryName"]);
             }
             return "";
+        }
+
+        /// <summary>
+        /// Post_CgCon_InsertReturnGoods 的入库单批量语句所用的数据
+        /// </summary>
+        private struct ca
+        {
+            public List<BathSqlModel> list;
+
+            public DateTime now;
+
+            public DataTable dtReturnTotal;
+
+            public XsReturnGoodsModel_Total returnGoodsModel_Total;
+
+            public string[] _SQLpre;
         }
 
         private sealed partial class bn
@@ -445,6 +461,36 @@ namespace BLL
             public DateTime Now;
 
             public MySqlDAL.ClassQueryModel.QueryMapModel query;
+
+            /// <summary>
+            /// 补上客户的最近订单与最近拜访：上次订货日、距今天数、最晚推单日（上次订货 + 下单周期），
+            /// 超过下单周期未订货（或从未订货）为 "溢损"，否则 "可采"
+            /// </summary>
+            public void sq(MySqlDAL.CommonModel.MapSignDataModel model)
+            {
+                var order = mapClients.Where(x => x.ClientNo == model.ClientNo).OrderBy(x => x.rn).FirstOrDefault();
+                model.OrderType = "溢损";
+                if (order != null)
+                {
+                    model.LastOrderDate = order.AddDate.ToString("yyyy-MM-dd");
+                    model.OrderDays = (Now.Date - order.AddDate.Date).Days;
+                    model.LastPushOrderTimePre = order.AddDate.AddDays(model.PurchasingCycle).ToString("yyyy-MM-dd");
+                    if (model.OrderDays <= model.PurchasingCycle)
+                        model.OrderType = "可采";
+                }
+                var visit = clientVisitBySales.Where(x => x.ClientNo == model.ClientNo).OrderByDescending(x => DataHelper.ToDateTime(x.VisitTime)).FirstOrDefault();
+                if (visit != null)
+                {
+                    model.VisitTime = visit.VisitTime;
+                    model.VisitType = visit.VisitType;
+                    model.VisitAccount = visit.VisitAccount;
+                    model.VisitNote = visit.VisitNote;
+                }
+            }
+
+            public bool sr(MySqlDAL.CommonModel.MapSignDataModel model) => model.ResponsiblePersonName == query.ResponsiblePersonName;
+
+            public bool ss(MySqlDAL.CommonModel.MapSignDataModel model) => model.OrderType == query.OrderType;
         }
     }
 }

@@ -235,7 +235,7 @@ namespace BLL
                 }
                 if (storeno != "")
                 {
-                    paramht["MajorSub"] = "主";
+                    paramht = new Hashtable { ["ClientNo"] = ClientNo, ["CustomerCode"] = CustomerCode, ["MajorSub"] = "主" };
                     string accountno = CDAL.CommonSingleTableSingleColums("ClientAccountInfo", "AccountNo", paramht);
                     if (accountno != "")
                     {

@@ -109,12 +109,12 @@ namespace BLL
         }
 
         /// <summary>
-        /// 转义SQL字符串中的特殊字符
+        /// 转义SQL字符串中的特殊字符（SQL Server 只需双写单引号，反斜杠不是转义符）
         /// </summary>
         static string EscapeSqlValue(string value)
         {
             if (value == null) return null;
-            return value.Replace("\\", "\\\\").Replace("'", "''");
+            return value.Replace("'", "''");
         }
 
         #endregion
@@ -538,7 +538,7 @@ namespace BLL
         /// <returns></returns>
         int JB_NewGoodsXq(string CustomerCode)
         {
-            DataTable dt = DAL.ClientNewGoodsApply_Get(CustomerCode, "and a.State='待查看'");
+            DataTable dt = DAL.ClientNewGoodsApply_Get(CustomerCode, "待查看");
             if (dt == null) return 0;
             else return dt.Rows.Count;
         }

@@ -1,4 +1,5 @@
 using MySqlDAL;
+using ClassQueryModel = MySqlDAL.ClassQueryModel;
 using MySqlDAL.Model;
 using Newtonsoft.Json;
 using System;
@@ -380,7 +381,7 @@ namespace BLL
                 string[] field = new string[] { "ClientNo", "Quantity", "TrueQuantity", "ClientArea" };
                 List<MoreQueryCondition> more = new List<MoreQueryCondition>();
                 more.Add(new MoreQueryCondition { ColumnName = "CustomerCode", Value = _CustomerCode });
-                more.Add(new MoreQueryCondition { ColumnName = "AddDate", Value = DateTime.Now.Date.ToString(), ColumnWhereType = MoreQueryEnum.大于等于.ToString() });
+                more.Add(new MoreQueryCondition { ColumnName = "AddDate", Value = DateTime.Now.Date.ToString(), ColumnWhereType = MoreQueryEnum.whereGreaterEqualTo.ToString() });
 
                 DataTable tb = CDAL.CommonSingleTableList("WareHouseOutTicketDeatilView", more, field);
                 var drgroup = tb.AsEnumerable().GroupBy(x => new { ClientArea = x.Field<string>("ClientArea"), ClientNo = x.Field<string>("ClientNo") }).Select(x => new { x.Key.ClientArea, x.Key.ClientNo }).ToList();
@@ -421,7 +422,7 @@ namespace BLL
                 string[] field = new string[] { "ClientNo", "Quantity", "TrueQuantity", "ClientArea", "GoodsName", "ClientName" };
                 List<MoreQueryCondition> more = new List<MoreQueryCondition>();
                 more.Add(new MoreQueryCondition { ColumnName = "CustomerCode", Value = _CustomerCode });
-                more.Add(new MoreQueryCondition { ColumnName = "AddDate", Value = DateTime.Now.Date.ToString(), ColumnWhereType = MoreQueryEnum.大于等于.ToString() });
+                more.Add(new MoreQueryCondition { ColumnName = "AddDate", Value = DateTime.Now.Date.ToString(), ColumnWhereType = MoreQueryEnum.whereGreaterEqualTo.ToString() });
 
                 DataTable tb = CDAL.CommonSingleTableList("WareHouseOutTicketDeatilView", more, field);
                 //判断小区

@@ -269,16 +269,6 @@ namespace BLL
         }
 
         /// <summary>
-        /// 转义SQL字符串中的特殊字符
-        /// </summary>
-        /// <param name="value"></param>
-        /// <returns></returns>
-        private static string EscapeSqlValue(string value)
-        {
-            return value == null ? value : value.Replace("\\", "\\\\").Replace("'", "''");
-        }
-
-        /// <summary>
         /// 【接口】销售人员登录验证
         /// </summary>
         /// <param name="username">【接口账号】登录账号</param>

@@ -6,7 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using static MySqlDAL.CommonModel;
+using MySqlDAL.CommonModel;
 
 namespace BLL
 {
@@ -208,7 +208,7 @@ namespace BLL
                     returnModel.isok = "fail";
                     return Tools.ModelToJson<ReturnModel>(returnModel);//未经验证，返回
                 }
-                MySqlDAL.ClassQueryModel.ClientApplyQuery clientApplyQuery = MySqlDAL.Tools.JsonToModel2Single<MySqlDAL.ClassQueryModel.ClientApplyQuery>(json);
+                MySqlDAL.ClassQueryModel.ClientApplyQuery clientApplyQuery = Tools.JsonToModel2Single<MySqlDAL.ClassQueryModel.ClientApplyQuery>(json);
                 string Area = Get_Area_ByUserid(clientApplyQuery.UserID);
                 DataTable dt = new DataTable();
                 dt = DAL.Get_ClientApplyV2(clientApplyQuery, Area);

@@ -409,7 +409,7 @@ namespace BLL
                     lmq1.Add(new MoreQueryCondition() { ColumnName = "CustomerCode", Value = _CustomerCode });
                     lmq1.Add(new MoreQueryCondition() { ColumnName = "ConvrTicket", Value =hw0["TicketCode"].ToString() });
                     lmq1.Add(new MoreQueryCondition() { ColumnName = "TicketType", Value = "配送退货" });
-                    lmq1.Add(new MoreQueryCondition() { ColumnName = "ReturnQuantity", ColumnWhereType = MoreQueryEnum.大于.ToString(), Value = "0" });
+                    lmq1.Add(new MoreQueryCondition() { ColumnName = "ReturnQuantity", ColumnWhereType = MoreQueryEnum.whereGreaterThan.ToString(), Value = "0" });
                     string[] _columns2 = new string[] { "ParentCagegoryID",
                     "ParentCagegoryName","CagegoryID","CategoryName",
                     "GoodsName","DictContent","DiscountPrice","ReturnQuantity as Quantity" };//配送退货 实际出库数量

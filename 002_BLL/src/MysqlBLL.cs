@@ -45,7 +45,7 @@ namespace BLL
 
         private bool CheckInterfaceUserPassword(string username, string password)
         {
-            if (password == "YOUR_INTERFACE_PASSWORD")
+            if (password == "<interface-password>")
             {
                 this._CustomerCode = DAL.CustomerCodeReturn(username);
 

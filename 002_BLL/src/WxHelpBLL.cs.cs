@@ -21,6 +21,7 @@ namespace BLL
         CustomerDAL DAL = null;
         DAL XSDAL = null;
         private string _CustomerCode = "";
+        private static readonly string WxApiBaseUrl = System.Configuration.ConfigurationManager.AppSettings["WxApiBaseUrl"];
 
         public WxHelpBLL()
         {
@@ -37,7 +38,7 @@ namespace BLL
         /// <returns>公司代码</returns>
         private bool CheckInterfaceUserPassword(string username, string password)
         {
-            if (password == "INTERFACE_PASSWORD_PLACEHOLDER")
+            if (password == "<interface-password>")
             {
                 _CustomerCode = DAL.CustomerCodeReturn(username);
                 if (_CustomerCode == "")
@@ -120,7 +121,7 @@ namespace BLL
                         string appid, appsecret, tokenUrl, resu;
                         appid = DataHelper.ToStringNew(dt.Rows[0][colppid]);
                         appsecret = DataHelper.ToStringNew(dt.Rows[0][colsecret]);
-                        tokenUrl = "https://api.weixin.qq.com/cgi-bin/token?grant_type=client_credential&appid=" + appid + "&secret=" + appsecret;
+                        tokenUrl = WxApiBaseUrl + "/cgi-bin/token?grant_type=client_credential&appid=" + appid + "&secret=" + appsecret;
                         resu = HttpRequestHandler.GetUrl(tokenUrl);
                         JObject jarry = new JObject();
                         jarry["info"] = JObject.Parse(resu);
@@ -182,7 +183,7 @@ namespace BLL
                     string appid = DataHelper.ToStringNew(dt.Rows[0][colppid]);
                     string appsecret = DataHelper.ToStringNew(dt.Rows[0][colsecret]);
                     string ID = DataHelper.ToStringNew(dt.Rows[0]["ID"]);
-                    string tokenUrl = "https://api.weixin.qq.com/sns/jscode2session?appid="+ appid + "&secret="+ appsecret+ "&js_code="+ code+ "&grant_type="+grant_type;
+                    string tokenUrl = WxApiBaseUrl + "/sns/jscode2session?appid="+ appid + "&secret="+ appsecret+ "&js_code="+ code+ "&grant_type="+grant_type;
                     string resu = HttpRequestHandler.GetUrl(tokenUrl);
                     JObject jarry = new JObject();
                     jarry["data"] = JObject.Parse(resu);
@@ -305,7 +306,7 @@ namespace BLL
                 }
                 if (isReqWx)
                 {
-                    string tokenUrl = "https://api.weixin.qq.com/cgi-bin/token?grant_type=client_credential&appid=" + Get_WxSetting(settingColumn.WxAppID.ToString()) + "&secret=" + Get_WxSetting(settingColumn.WxSecret.ToString());
+                    string tokenUrl = WxApiBaseUrl + "/cgi-bin/token?grant_type=client_credential&appid=" + Get_WxSetting(settingColumn.WxAppID.ToString()) + "&secret=" + Get_WxSetting(settingColumn.WxSecret.ToString());
                     string resu = HttpRequestHandler.GetUrl(tokenUrl);
                     JObject jarry = new JObject();
                     jarry["info"] = JObject.Parse(resu);
@@ -351,7 +352,7 @@ namespace BLL
                     string appid = DataHelper.ToStringNew(dt.Rows[0][colppid]);
                     string appsecret = DataHelper.ToStringNew(dt.Rows[0][colsecret]);
                     string ID = DataHelper.ToStringNew(dt.Rows[0]["ID"]);
-                    string tokenUrl = "https://api.weixin.qq.com/sns/oauth2/access_token?appid=" + appid + "&secret=" + appsecret + "&code=" + code + "&grant_type=authorization_code";
+                    string tokenUrl = WxApiBaseUrl + "/sns/oauth2/access_token?appid=" + appid + "&secret=" + appsecret + "&code=" + code + "&grant_type=authorization_code";
                     string resu = HttpRequestHandler.GetUrl(tokenUrl);
                     JObject jarry = new JObject();
                     jarry["data"] = JObject.Parse(resu);
@@ -475,7 +476,7 @@ namespace BLL
             try
             {
                 string AccessToken = GetWxAccessToken();
-                string url = "https://api.weixin.qq.com/cgi-bin/message/template/send?access_token=" + AccessToken;
+                string url = WxApiBaseUrl + "/cgi-bin/message/template/send?access_token=" + AccessToken;
                 string result = SendPostHttpRequest(url, msg);
                 return result;
             }
@@ -499,7 +500,7 @@ namespace BLL
             try
             {
                 string AccessToken = GetXcxAccess_token(CustomreCode);
-                string url = "https://api.weixin.qq.com/cgi-bin/message/subscribe/send?access_token=" + AccessToken;
+                string url = WxApiBaseUrl + "/cgi-bin/message/subscribe/send?access_token=" + AccessToken;
                 string result = SendPostHttpRequest(url, msg);
                 return result;
             }
@@ -1208,7 +1209,7 @@ namespace BLL
             if (isReqWx)
             {
                 string AccessToken = GetWxAccessToken();
-                string tokenUrl = "https://api.weixin.qq.com/cgi-bin/ticket/getticket?access_token=" + AccessToken + "&type=jsapi";
+                string tokenUrl = WxApiBaseUrl + "/cgi-bin/ticket/getticket?access_token=" + AccessToken + "&type=jsapi";
                 string resu = HttpRequestHandler.GetUrl(tokenUrl);
                 JObject jarry = new JObject();
                 jarry["info"] = JObject.Parse(resu);
@@ -2007,7 +2008,7 @@ namespace BLL
             {
                 return "";
             }
-            string url = $"https://api.weixin.qq.com/cgi-bin/media/get?access_token={GetWxAccessToken()}&media_id={serverid}";
+            string url = $"{WxApiBaseUrl}/cgi-bin/media/get?access_token={GetWxAccessToken()}&media_id={serverid}";
             string pictureName = "";
             #region
             string dirPath = "/UploadFile/" + _CustomerCode + "/" + filePath;
@@ -2176,7 +2177,7 @@ namespace BLL
                 if (url=="")
                 {
                     string AccessToken = GetXcxAccess_token(this._CustomerCode);
-                    string uploadUrl = "https://api.weixin.qq.com/wxa/getwxacode?access_token=" + AccessToken;
+                    string uploadUrl = WxApiBaseUrl + "/wxa/getwxacode?access_token=" + AccessToken;
                     byte[] reObj = this.SendPostHttpRequest_GetByte(uploadUrl, json);
                     string dirPath = "";
                     string fileDir = GetSaveDirectory(this._CustomerCode, "/SinglePersonQrCode", out dirPath);
@@ -2239,7 +2240,7 @@ namespace BLL
                 if (url == "")
                 {
                     string AccessToken = GetXcxAccess_token(this._CustomerCode);
-                    string uploadUrl = "https://api.weixin.qq.com/wxa/getwxacode?access_token=" + AccessToken;
+                    string uploadUrl = WxApiBaseUrl + "/wxa/getwxacode?access_token=" + AccessToken;
                     byte[] reObj = this.SendPostHttpRequest_GetByte(uploadUrl, json);
                     string dirPath = "";
                     string fileDir = GetSaveDirectory(this._CustomerCode, "/"+ Type, out dirPath);

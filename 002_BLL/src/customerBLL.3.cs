@@ -7,6 +7,7 @@ using MySqlDAL;
 using MySqlDAL.Model;
 using MySqlDAL.CommonModel;
 using MySqlDAL.CustomerModel;
+using GoodsDetailsModel = MySqlDAL.CustomerModel.GoodsDetailsModel;
 using RdisClass;
 
 namespace BLL
