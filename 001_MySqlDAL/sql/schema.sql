@@ -169,6 +169,7 @@ create table ClientApplayCheckTable (
 GO
 
 create table ClientCapitalDetail (
+    ID int identity(1,1) primary key,
     CustomerCode nvarchar(200) null,
     ClientNo nvarchar(200) null,
     ClientName nvarchar(200) null,
@@ -178,7 +179,8 @@ create table ClientCapitalDetail (
     Recdate datetime null,
     Financialperson nvarchar(200) null,
     PayTickeCode nvarchar(200) null,
-    Isenable nvarchar(200) null
+    Isenable nvarchar(200) null,
+    Note nvarchar(max) null
 )
 GO
 
@@ -272,6 +274,20 @@ create table ClientPicture (
     PictureUrl nvarchar(max) null,
     CustomerCode nvarchar(200) null,
     AddUser nvarchar(200) null,
+    AddTime datetime null
+)
+GO
+
+create table ClientPurchaseCarTable (
+    ID int identity(1,1) primary key,
+    CustomerCode nvarchar(200) null,
+    userid nvarchar(200) null,
+    GoodsCode nvarchar(200) null,
+    SpecificationID nvarchar(200) null,
+    GoodsName nvarchar(200) null,
+    DictContent nvarchar(200) null,
+    SalePrice decimal(18,2) null,
+    BuyNumber decimal(18,2) null,
     AddTime datetime null
 )
 GO
@@ -397,7 +413,23 @@ GO
 create table CompanyWxMsgPushMouldTable (
     xcxTempid nvarchar(200) null,
     CustomerCode nvarchar(200) null,
-    MouldName nvarchar(200) null
+    MouldName nvarchar(200) null,
+    MouldValue nvarchar(max) null,
+    MouldValueCn nvarchar(max) null
+)
+GO
+
+create table CompanyWxMsgPushResultTable (
+    ID int identity(1,1) primary key,
+    CustomerCode nvarchar(200) null,
+    MouldName nvarchar(200) null,
+    MouldValueCn nvarchar(max) null,
+    PushResult nvarchar(200) null,
+    PushMsg nvarchar(max) null,
+    PushTime datetime null,
+    PushUser nvarchar(200) null,
+    PushOpenid nvarchar(200) null,
+    ReciverUser nvarchar(200) null
 )
 GO
 
@@ -983,6 +1015,44 @@ create table PhoneHomeBannerTable (
 )
 GO
 
+create table PhoneHomeAssemblyDetail (
+    ID int identity(1,1) primary key,
+    CustomerCode nvarchar(200) null,
+    AssemblyNo nvarchar(200) null,
+    ControlID nvarchar(200) null,
+    ControlName nvarchar(200) null,
+    CoverPicture nvarchar(max) null,
+    ConSystemType nvarchar(200) null,
+    ConValueID nvarchar(200) null,
+    GoodsNum int null,
+    Sort int null
+)
+GO
+
+create table PhoneHomeControlGoods (
+    ID int identity(1,1) primary key,
+    CustomerCode nvarchar(200) null,
+    ControlID nvarchar(200) null,
+    GoodsCode nvarchar(200) null,
+    Sort int null
+)
+GO
+
+create table PhoneHomeLayoutAssembly (
+    ID int identity(1,1) primary key,
+    CustomerCode nvarchar(200) null,
+    ModuleNo nvarchar(200) null,
+    AssemblyNo nvarchar(200) null,
+    AssemblyName nvarchar(200) null,
+    AssemblyType nvarchar(200) null,
+    IsShowName nvarchar(200) null,
+    NameColour nvarchar(200) null,
+    [Rows] int null,
+    [Columns] int null,
+    Sort int null
+)
+GO
+
 create table PhoneHomeLayoutType (
     CustomerCode nvarchar(200) null,
     LayoutType nvarchar(200) null
@@ -1301,7 +1371,8 @@ create table WarehouseInTrueTicket (
     TotalQty decimal(18,2) null,
     RecordTime datetime null,
     HandCharge decimal(18,2) null,
-    ConvertTicketCode nvarchar(200) null
+    ConvertTicketCode nvarchar(200) null,
+    Note nvarchar(max) null
 )
 GO
 
@@ -1323,7 +1394,10 @@ create table WarehouseInTrueTicketDetail (
     PcsWgt decimal(18,2) null,
     RoomNO nvarchar(200) null,
     ProductionDate datetime null,
-    ValueDate datetime null
+    ValueDate datetime null,
+    Expiration int null,
+    LotNumberNo nvarchar(200) null,
+    Note nvarchar(max) null
 )
 GO
 
@@ -1492,7 +1566,11 @@ create table WarehouseOutTrueTicket (
     TicketType nvarchar(200) null,
     TotalQty decimal(18,2) null,
     RecordTime datetime null,
-    ConvertTicketCode nvarchar(200) null
+    ConvertTicketCode nvarchar(200) null,
+    TotalAmount decimal(18,2) null,
+    Note nvarchar(max) null,
+    Auditor1Time datetime null,
+    Auditor1Result nvarchar(200) null
 )
 GO
 
@@ -1705,10 +1783,13 @@ left join ClientAccountInfo as c on a.CustomerCode=c.CustomerCode and a.AccountN
 GO
 
 create view ClientAccountInventoryView as
-select d.ID, h.CustomerCode, h.ClientNo, d.GoodsCode, d.GoodsName, d.CategoryName, d.DictContent, d.LotNumber, d.SalePrice,
-    d.Quantity - ISNULL((select sum(c.Quantity) from ClientAccountCarryTicketDetail as c where c.StockDetailID=d.ID), 0) as Inventory
+select d.ID, h.CustomerCode, h.ClientNo, d.GoodsCode, d.GoodsName, d.CagegoryID, d.CategoryName, d.ParentCagegoryID, d.ParentCagegoryName,
+    d.SpecificationID, d.DictContent, d.LotNumber, d.SalePrice, d.DiscountPrice,
+    d.Quantity - ISNULL((select sum(c.Quantity) from ClientAccountCarryTicketDetail as c inner join ClientAccountCarryTicket as t on c.SysTicketCode=t.SysTicketCode
+        where c.StockDetailID=d.ID and ISNULL(t.TicState,'')<>'已作废'), 0) as Inventory
 from ClientAccountStockTicketDetail as d
 inner join ClientAccountStockTicket as h on d.SysTicketCode=h.SysTicketCode
+where ISNULL(h.TicState,'')<>'已作废'
 GO
 
 create view ClientComGoodsView as
@@ -1792,6 +1873,15 @@ create view WarehouseOutTrueTicketDetailView as
 select d.*, h.CustomerCode, h.AddDate
 from WarehouseOutTrueTicketDetail as d
 inner join WarehouseOutTrueTicket as h on d.TicketCode=h.TicketCode
+GO
+
+-- Stock per stock-in lot: the lot's quantity less what stock-out lines took from it (InDetailID); voided stock-in tickets ('已作废') hold none.
+create view InventoryView as
+select d.*, h.CustomerCode, h.AddDate,
+    d.Quantity - ISNULL((select sum(o.Quantity) from WarehouseOutTrueTicketDetail as o where o.InDetailID=d.ID), 0) as Inventory
+from WarehouseInTrueTicketDetail as d
+inner join WarehouseInTrueTicket as h on d.TicketCode=h.TicketCode
+where ISNULL(h.ProcessState, '')<>'已作废'
 GO
 
 create view WareHousePackListV2View as

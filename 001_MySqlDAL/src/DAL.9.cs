@@ -509,7 +509,7 @@ where a.CustomerCode=@CustomerCode and a.AddDate>=@BeginDate and a.AddDate<@EndD
 case when x.lastDay<=x.Cycle then '活跃' when x.VisitDay<=x.Cycle then '不活跃/已拜访' else '不活跃' end as Cstate
 from (
 select a.ClientNo,a.ClientName,a.ClientArea,ISNULL(a.ResponsiblePersonName,'') as ResponsiblePersonName," + cycleSql + @" as Cycle,
-ISNULL(DATEDIFF(DAY,b.LastDate,GETDATE()),10000) as lastDay,ISNULL(CONVERT(varchar(100),c.VisitTime,23),'') as VisitTime,ISNULL(DATEDIFF(DAY,c.VisitTime,GETDATE()),10000) as VisitDay
+ISNULL(DATEDIFF(DAY,b.LastDate,GETDATE()),10000) as lastDay,c.VisitTime,ISNULL(DATEDIFF(DAY,c.VisitTime,GETDATE()),10000) as VisitDay
 from ClientInfo as a
 left join (select ClientNo,MAX(AddDate) as LastDate from WareHouseOrderTicket where CustomerCode=@CustomerCode and ISNULL(State,'')!='已作废' group by ClientNo) as b on a.ClientNo=b.ClientNo
 left join (select ClientNo,MAX(VisitTime) as VisitTime from ClientVisitBySalesPerson where CustomerCode=@CustomerCode group by ClientNo) as c on a.ClientNo=c.ClientNo

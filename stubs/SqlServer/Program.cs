@@ -14,8 +14,11 @@ for (int i = 0; i + 1 < args.Length; i += 2)
     else if (args[i] == "--data") data.Add(args[i + 1]);
 }
 string path = Path.Combine(Path.GetTempPath(), $"sqlserver-stub-{port}.db");
-foreach (var f in new[] { path, path + "-wal", path + "-shm" }) File.Delete(f);
-AppDomain.CurrentDomain.ProcessExit += (_, _) => { foreach (var f in new[] { path, path + "-wal", path + "-shm" }) try { File.Delete(f); } catch { } };
+void Clean() { foreach (var f in new[] { path, path + "-wal", path + "-shm" }) try { File.Delete(f); } catch { } }
+AppDomain.CurrentDomain.ProcessExit += (_, _) => Clean();
+using var onTerm = System.Runtime.InteropServices.PosixSignalRegistration.Create(System.Runtime.InteropServices.PosixSignal.SIGTERM, _ => Clean());
+using var onInt = System.Runtime.InteropServices.PosixSignalRegistration.Create(System.Runtime.InteropServices.PosixSignal.SIGINT, _ => Clean());
+Clean();
 using (var eng = new Engine(path))
 {
     foreach (var f in (schema == null ? Array.Empty<string>() : new[] { schema }).Concat(data))

@@ -4,6 +4,7 @@ using System.Data;
 using System.Globalization;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
 
 /// <summary>Runs T-SQL statements on one SQLite connection and writes their results as TDS tokens.</summary>
@@ -62,7 +63,14 @@ class Engine : IDisposable
             return true;
         }
         catch (SqlError e) { w.Message(true, e.Number, e.Message); }
-        catch (SqliteException e) { Log(sql, e.Message); w.Message(true, e.Message.Contains("no such table") ? 208 : e.Message.Contains("no such column") ? 207 : e.Message.Contains("constraint") ? 2627 : 102, e.Message); }
+        catch (SqliteException e)
+        {
+            Log(sql, e.Message);
+            var m = Regex.Match(e.Message, @"no such table: (?:main\.)?([^']+)|no such column: ([^']+)|has no column named ([^']+)");
+            if (m.Groups[1].Success) w.Message(true, 208, $"Invalid object name '{m.Groups[1].Value}'.");
+            else if (m.Success) w.Message(true, 207, $"Invalid column name '{(m.Groups[2].Success ? m.Groups[2] : m.Groups[3]).Value}'.");
+            else w.Message(true, e.Message.Contains("constraint") ? 2627 : 102, e.Message);
+        }
         catch (Exception e) when (e is FormatException or InvalidCastException or OverflowException) { Log(sql, e.Message); w.Message(true, 245, "Conversion failed: " + e.Message); }
         catch (Exception e) { Log(sql, e.ToString()); w.Message(true, 50000, e.Message); }
         return false;

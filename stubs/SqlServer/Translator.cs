@@ -246,8 +246,8 @@ class Rewriter
             if (u is "@@IDENTITY") { Add(o, "last_insert_rowid()"); continue; }
             if (u is "@@ROWCOUNT") { Add(o, "changes()"); continue; }
             if (k.K == K.Dot) { o.Append('.'); continue; }
-            if (i > a && t[i - 1].K == K.Dot) { o.Append(k.K == K.Ident ? "\"" + k.T + "\"" : k.T); continue; }
-            Add(o, k.K == K.Ident && !Keyword(k.T) && !k.T.StartsWith("@@") ? "\"" + k.T + "\"" : k.T);
+            if (i > a && t[i - 1].K == K.Dot) { o.Append(k.K == K.Ident ? "[" + k.T + "]" : k.T); continue; }
+            Add(o, k.K == K.Ident && !Keyword(k.T) && !k.T.StartsWith("@@") ? "[" + k.T + "]" : k.T);
         }
         if (limit != null) Add(o, "LIMIT " + limit);
         return o.ToString();
@@ -262,8 +262,8 @@ class Rewriter
         "except","intersect","cast","integer","real","text","blob","rows","row","current_timestamp","current_date","autoincrement","natural","using"
     };
 
-    // Identifiers are quoted so that column names SQLite reserves (e.g. Rows, Columns, Type) still work; keywords and functions are not.
-    bool Keyword(string w) => Keywords.Contains(w);
+    // Identifiers are bracketed so that names SQLite reserves (e.g. Rows, Columns) still work, and an unknown name stays an error; keywords are not.
+    public static bool Keyword(string w) => Keywords.Contains(w);
 
     void Add(StringBuilder o, string s)
     {
@@ -535,7 +535,7 @@ static class Ddl
             if (t[a].Is("CONSTRAINT") || t[a].Is("PRIMARY") || t[a].Is("UNIQUE") || t[a].Is("FOREIGN") || t[a].Is("CHECK"))
             {
                 if (hasIdentity && Enumerable.Range(a, b - a).Any(i => t[i].Is("PRIMARY"))) continue;
-                defs.Add(string.Join(" ", t.GetRange(a, b - a).Where(x => !x.Is("CLUSTERED") && !x.Is("NONCLUSTERED")).Select(x => x.K == K.Ident ? "\"" + x.T + "\"" : x.T)).Replace("\"PRIMARY\" \"KEY\"", "PRIMARY KEY").Replace("\"UNIQUE\"", "UNIQUE").Replace("\"CONSTRAINT\"", "CONSTRAINT"));
+                defs.Add(string.Join(" ", t.GetRange(a, b - a).Where(x => !x.Is("CLUSTERED") && !x.Is("NONCLUSTERED")).Select(x => x.K == K.Ident && !Rewriter.Keyword(x.T) ? "\"" + x.T + "\"" : x.T)));
                 continue;
             }
             string col = t[a].T;
@@ -551,10 +551,13 @@ static class Ddl
                 if (t[i].Is("IDENTITY")) { identity = true; if (i + 1 < b && t[i + 1].K == K.LP) i = Lexer.Match(t, i + 1); continue; }
                 if (t[i].Is("PRIMARY")) { pk = true; i++; continue; }
                 if (t[i].Is("CLUSTERED") || t[i].Is("NONCLUSTERED")) continue;
+                if (t[i].Is("COLLATE")) { i++; continue; }
                 if (t[i].Is("DEFAULT"))
                 {
                     int e = i + 1;
-                    if (t[e].K == K.LP) e = Lexer.Match(t, e) + 1; else e++;
+                    if (t[e].K == K.LP) e = Lexer.Match(t, e) + 1;
+                    else if (t[e].K == K.Ident && e + 1 < b && t[e + 1].K == K.LP) e = Lexer.Match(t, e + 1) + 1;
+                    else e += t[e].K == K.Op ? 2 : 1;
                     rest.Append(" DEFAULT (" + new Rewriter(t.GetRange(i + 1, e - i - 1), new Dictionary<string, object>()).Rewrite() + ")");
                     i = e - 1;
                     continue;
