@@ -23,7 +23,8 @@ for f in "$@"; do data+=(--data "$(readlink -f "$f")"); done
 
 redis-server --bind 127.0.0.1 --port 6379 --save "" --appendonly no --notify-keyspace-events Ex \
   --daemonize yes --pidfile "$run/redis.pid" --logfile "$run/redis.log"
-# SQL_STANDIN
+dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll --port 14330 --schema 001_MySqlDAL/sql/schema.sql "${data[@]}" \
+  >"$run/sqlserver.log" 2>&1 & echo $! >"$run/sqlserver.pid"
 dotnet stubs/WeChat/bin/Debug/net10.0/WeChat.dll 18931 >"$run/wechat.log" 2>&1 & echo $! >"$run/wechat.pid"
 MONO_IOMAP=all fastcgi-mono-server4 /applications=/:"$root/003_Web/" /socket=tcp:127.0.0.1:9000 \
   >"$run/fastcgi.log" 2>&1 & echo $! >"$run/fastcgi.pid"
@@ -49,7 +50,7 @@ http {
 }
 CONF
 nginx -c "$run/nginx.conf" -p "$run"
-for i in $(seq 1 60); do
+for i in $(seq 1 90); do
   code=$(curl -s -o /dev/null -w '%{http_code}' "http://127.0.0.1:8080/" || true)
   [ "$code" != 000 ] && [ "$code" != 502 ] && break
   sleep 1

@@ -89,5 +89,116 @@ values(@p0,'销售发放','是','D满减券','满金额减','时间段','2020-01
             Assert.Equal("DK1", (string)Rows(list).Single()["ClientNo"]);
             Assert.Empty(Rows(Call(bll.Get_CouponAnnounceGrant_List(U, P, "", "", "", "", "D北区", "", 0, 10))));
         }
+
+        [Fact]
+        public void ClientMaster_NewClientGetsAccountStoreAndChannel_AndNamesAndPhonesStayUnique()
+        {
+            Sql("insert into SysUser(CustomerCode,UserName,TrueName) values(@p0,'xsD','销售丁')", T);
+            Sql("insert into Customer(CustomerCode,CustomerName) values(@p0,'丁公司')", T);
+            var bll = new MysqlBLL();
+            string json = "{\"ClientName\":\"D新店\",\"ClientArea\":\"D东区\",\"Address\":\"D路1号\",\"TelPerson\":\"王五\",\"TelNo\":\"13800138111\",\"ChannelID\":\"DP1\",\"ChannelName\":\"D餐饮\",\"PayType\":\"货到付款\"}";
+            var r = Call(bll.Post_ClientInfo_Insert(U, P, json, "xsD"));
+            Assert.Equal("ok", (string)r["isok"]);
+            string clientNo = (string)r["msg"];
+            Assert.StartsWith("TDGK", clientNo);
+            var client = Rows(Call(bll.Get_ClientInfo_Single(U, P, clientNo))).Single();
+            Assert.Equal("销售丁", (string)client["ResponsiblePersonName"]);
+            Assert.Equal("丁公司", (string)client["CustomerName"]);
+            var account = Rows(Call(bll.GetAllAccountInClient(U, P, "xsD", clientNo))).Single();
+            Assert.Equal("13800138111", (string)account["AccountNo"]);
+            Assert.Equal("启用", (string)Call(bll.Get_ClientAccountNo_ByClientNo(U, P, "13800138111"))["result"]);
+            var cdal = new CommonDAL();
+            Assert.Equal("138111", cdal.CommonSingleTableSingleColums("ClientAccountInfo", "Password", new System.Collections.Hashtable { ["AccountNo"] = "13800138111" }));
+            string storeNo = cdal.CommonSingleTableSingleColums("ClientStore", "StoreNo", new System.Collections.Hashtable { ["ClientNo"] = clientNo });
+            Assert.Equal(clientNo + "S001", storeNo);
+            Assert.Equal("13800138111", cdal.CommonSingleTableSingleColums("ClientStoreAccountNo", "AccountNo", new System.Collections.Hashtable { ["StoreNo"] = storeNo }));
+            Assert.Equal("D餐饮", cdal.CommonSingleTableSingleColums("ClientParentGoodsCategory", "ParentCagegoryName", new System.Collections.Hashtable { ["ClientNo"] = clientNo }));
+
+            Assert.Equal("新建商家失败,商家名称已存在", (string)Call(bll.Post_ClientInfo_Insert(U, P, json, "xsD"))["msg"]);
+            Assert.Contains("D新店", (string)Call(bll.Post_ClientInfo_Insert(U, P, json.Replace("D新店", "D另一店"), "xsD"))["msg"]);
+        }
+
+        [Fact]
+        public void ClientAccounts_LockResetAndReopenOnAnExistingStore()
+        {
+            Sql("insert into ClientInfo(CustomerCode,ClientNo,ClientName,ClientArea,Address,TelNo,TelPerson) values(@p0,'DK7','D七号店','D东区','D路7号','13900000777','赵六')", T);
+            Sql("insert into ClientStore(CustomerCode,ClientNo,StoreNo,StoreName,Area,Address) values(@p0,'DK7','DK7S001','D七号店','D东区','D路7号')", T);
+            var bll = new MysqlBLL();
+            Assert.Equal("", (string)Call(bll.Get_ClientAccountNo_ByClientNo(U, P, "13900000777"))["result"]);
+            Assert.Equal("ok", (string)Call(bll.Post_ClientAccountNo_UpdateIsLock(U, P, "DK7", "13900000777", "xsD", "开通"))["isok"]);
+            var cdal = new CommonDAL();
+            Assert.Equal("13900000777", cdal.CommonSingleTableSingleColums("ClientStoreAccountNo", "AccountNo", new System.Collections.Hashtable { ["StoreNo"] = "DK7S001" }));
+            bll.Post_ClientAccountNo_UpdateIsLock(U, P, "DK7", "13900000777", "xsD", "锁定");
+            Assert.Equal("锁定", (string)Call(bll.Get_ClientAccountNo_ByClientNo(U, P, "13900000777"))["result"]);
+            Sql("update ClientAccountInfo set Password='x' where AccountNo='13900000777'");
+            Assert.Equal("ok", (string)Call(bll.ResetAccountInfo(U, P, "xsD", "13900000777", "PASSWORD"))["isok"]);
+            Assert.Equal("000777", cdal.CommonSingleTableSingleColums("ClientAccountInfo", "Password", new System.Collections.Hashtable { ["AccountNo"] = "13900000777" }));
+            Assert.Equal("重置密码失败", (string)Call(bll.ResetAccountInfo(U, P, "xsD", "nosuchD", "PASSWORD"))["msg"]);
+        }
+
+        [Fact]
+        public void Favourites_SalesRepAddsAndRemovesForAStore()
+        {
+            Sql("insert into ClientStoreAccountNo(CustomerCode,StoreNo,AccountNo,IsDefault) values(@p0,'DS9','D子账号','否'),(@p0,'DS9','D主账号','是')", T);
+            var bll = new MysqlBLL();
+            Assert.Equal("收藏成功", (string)Call(bll.Post_ClientCommonMod(U, P, "DG1", "D白菜", "DS9", "xsD", "新增"))["msg"]);
+            Assert.Equal("当前商家已收藏该货物", (string)Call(bll.Post_ClientCommonMod(U, P, "DG1", "D白菜", "DS9", "xsD", "新增"))["msg"]);
+            Assert.True(new GoodDAL { _CustomerCode = T }.GoodsIsExistInCommGoods("D主账号", "DG1"));
+            Assert.Equal("移除收藏成功", (string)Call(bll.Post_ClientCommonMod(U, P, "DG1", "D白菜", "DS9", "xsD", "删除"))["msg"]);
+            Assert.Equal("当前门店未查询到账号", (string)Call(bll.Post_ClientCommonMod(U, P, "DG1", "D白菜", "DS0", "xsD", "新增"))["msg"]);
+        }
+
+        [Fact]
+        public void ProxyOrder_SavesHeaderDetailsFeeAndFavourites_ThenListsAndCancels()
+        {
+            Sql("insert into ClientStore(CustomerCode,ClientNo,StoreNo,StoreName,Area,Address) values(@p0,'DK5','DK5S001','D五号店','D中区','D路5号')", T);
+            Sql("insert into ClientStoreAccountNo(CustomerCode,StoreNo,AccountNo,IsDefault) values(@p0,'DK5S001','D五号账号','是')", T);
+            Sql("insert into GoodsCategory(CustomerCode,CagegoryID,CategoryName,ParentCagegoryID,ParentCagegoryName,IsEnable) values(@p0,'DC5','D根茎','DP5','D蔬菜类','是')", T);
+            Sql("insert into ServiceStandardInf(CustomerCode,BeginNumber,EndNumber,StandardValue) values(@p0,0,10,0.5),(@p0,10,1000,0.2)", T);
+            string json = "[{\"GoodsCode\":\"DG51\",\"GoodsName\":\"D土豆\",\"CagegoryID\":\"DC5\",\"CategoryName\":\"D根茎\",\"DictCode\":\"1\",\"DictContent\":\"斤\",\"SalePrice\":2.5,\"BuyNumber\":2,\"ProportionValue\":1},"
+                + "{\"GoodsCode\":\"DG52\",\"GoodsName\":\"D萝卜\",\"CagegoryID\":\"DC5\",\"CategoryName\":\"D根茎\",\"DictCode\":\"1\",\"DictContent\":\"斤\",\"SalePrice\":3,\"BuyNumber\":3,\"ProportionValue\":1}]";
+            var bll = new MysqlBLL();
+            var r = Call(bll.Post_UploadOrder(U, P, "DK5", "D五号店", "DK5S001", "备注", "xsD", json, "0"));
+            Assert.Equal("ok", (string)r["isok"]);
+            Assert.Equal(11.5m, decimal.Parse((string)r["msg"]));
+            string ticket = ((string)r["result"]).Split(':').Last();
+            var head = Rows(Call(bll.Get_WareHouseOrderTicket_ByTicketCode(U, P, ticket))).Single();
+            Assert.Equal("销售代下单", (string)head["TicketType"]);
+            Assert.Equal(2.5m, (decimal)head["TotalServiceCharge"]);
+            Assert.Equal("D中区", (string)head["ClientArea"]);
+            var lines = Rows(Call(bll.Get_WareHouseOrderTicketDetail_ByTicketCode(U, P, ticket)));
+            Assert.Equal(2, lines.Count);
+            Assert.All(lines, l => Assert.Equal("D蔬菜类", (string)l["ParentCagegoryName"]));
+            Assert.True(new GoodDAL { _CustomerCode = T }.GoodsIsExistInCommGoods("D五号账号", "DG52"));
+            string today = DateTime.Now.ToString("yyyy-MM-dd");
+            Assert.Equal(ticket, (string)Rows(Call(bll.Get_WareHouseOrderTicket_List_New(U, P, "", "D中区", "DK5", today, today, "销售代下单", 0, 10, "D萝卜"))).Single()["TicketCode"]);
+            Assert.Empty(Rows(Call(bll.Get_WareHouseOrderTicket_List_New(U, P, "", "D中区", "DK5", today, today, "", 0, 10, "D白菜"))));
+
+            Assert.StartsWith("提交失败【重复提交】", (string)Call(bll.Post_UploadOrder(U, P, "DK5", "D五号店", "DK5S001", "", "xsD", json, "1"))["msg"]);
+            Assert.Equal("ok", (string)Call(bll.Post_WareHouseOrderTicket_UpdateState(U, P, ticket, "已作废"))["isok"]);
+            Assert.Equal("单据状态已变更", (string)Call(bll.Post_WareHouseOrderTicket_UpdateState(U, P, ticket, "已作废"))["msg"]);
+        }
+
+        [Fact]
+        public void ProxyOrder_RefusesEmptyGoodsAndUnknownStores()
+        {
+            var bll = new MysqlBLL();
+            Assert.Equal("提交数据为空", (string)Call(bll.Post_UploadOrder(U, P, "DK6", "D六号店", "DK6S001", "", "xsD", "[]", "0"))["msg"]);
+            string json = "[{\"GoodsCode\":\"DG51\",\"GoodsName\":\"D土豆\",\"SalePrice\":2.5,\"BuyNumber\":2,\"ProportionValue\":1}]";
+            Assert.Equal("下单失败，未找到相关门店信息，请至小程序中下单", (string)Call(bll.Post_UploadOrder(U, P, "DK6", "D六号店", "DK6S404", "", "xsD", json, "0"))["msg"]);
+        }
+
+        [Fact]
+        public void Stores_StaffAuditMovesAStoreOutOfThePendingList()
+        {
+            Sql("insert into ClientInfo(CustomerCode,ClientNo,ClientName) values(@p0,'DK8','D八号店')", T);
+            Sql("insert into ClientStore(CustomerCode,ClientNo,StoreNo,StoreName,AuditorState) values(@p0,'DK8','DK8S001','D八号店','待审批')", T);
+            var bll = new MysqlBLL();
+            var pending = Rows(Call(bll.Post_ClientStoreList(U, P, "xsD", "待审批", ""))).Single(x => (string)x["StoreNo"] == "DK8S001");
+            Assert.Equal("D八号店", (string)pending["ClientName"]);
+            Assert.Equal("ok", (string)Call(bll.Post_ClientStoreAudit_Upload(U, P, "xsD", (string)pending["ID"], "已通过", "好"))["isok"]);
+            Assert.DoesNotContain(Rows(Call(bll.Post_ClientStoreList(U, P, "xsD", "待审批", ""))), x => (string)x["StoreNo"] == "DK8S001");
+            Assert.Equal("提交失败", (string)Call(bll.Post_ClientStoreAudit_Upload(U, P, "xsD", "999999", "已通过", ""))["msg"]);
+        }
     }
 }

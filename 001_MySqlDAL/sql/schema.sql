@@ -236,6 +236,20 @@ create table ClientInfo (
 )
 GO
 
+create table ClientMoneyRecord (
+    ID int identity(1,1) primary key,
+    CustomerCode nvarchar(200) null,
+    TicketCodeDate datetime null,
+    CustomerName nvarchar(200) null,
+    AllMoney decimal(18,2) null,
+    ClientNo nvarchar(200) null,
+    ClientName nvarchar(200) null,
+    AccountNo nvarchar(200) null,
+    AccountName nvarchar(200) null,
+    AddTime datetime null
+)
+GO
+
 create table ClientNewGoodsApply (
     ID int identity(1,1) primary key,
     CustomerCode nvarchar(200) null,
@@ -303,6 +317,15 @@ create table ClientRecommendation (
     ResponsiblePersonNameAdd nvarchar(200) null,
     ResponsiblePersonNameConnect nvarchar(200) null,
     AddTime datetime null
+)
+GO
+
+create table ClientSearchRecord (
+    ID int identity(1,1) primary key,
+    CustomerCode nvarchar(200) null,
+    Userid nvarchar(200) null,
+    KeyWord nvarchar(200) null,
+    SearchTime datetime null
 )
 GO
 
@@ -927,6 +950,15 @@ create table GoodsSplitInf (
 )
 GO
 
+create table HtmlContentTable (
+    ID int identity(1,1) primary key,
+    CustomerCode nvarchar(200) null,
+    ModuleName nvarchar(200) null,
+    Sign nvarchar(200) null,
+    HtmlContent nvarchar(max) null
+)
+GO
+
 create table LabRelateInfo (
     RelateMod nvarchar(200) null,
     CustomerCode nvarchar(200) null,
@@ -1003,6 +1035,46 @@ create table ParentGoodsCategoryCustomSort (
 )
 GO
 
+create table PhomeMainEditHtmlReadlyTable (
+    ID int identity(1,1) primary key,
+    CustomerCode nvarchar(200) null,
+    userid nvarchar(200) null,
+    MainEditID int null,
+    ReadTime datetime null
+)
+GO
+
+create table PhomeMainEditHtmlTable (
+    ID int identity(1,1) primary key,
+    CustomerCode nvarchar(200) null,
+    Type nvarchar(200) null,
+    htmlName nvarchar(200) null,
+    EditHtml nvarchar(max) null,
+    Sort int null,
+    IsEnable nvarchar(200) null
+)
+GO
+
+create table PhoneHomeBatchGoods (
+    ID int identity(1,1) primary key,
+    CustomerCode nvarchar(200) null,
+    ActivityTheme nvarchar(200) null,
+    GoodsCode nvarchar(200) null,
+    Sort int null
+)
+GO
+
+create table PhoneHomeBatchTable (
+    ID int identity(1,1) primary key,
+    CustomerCode nvarchar(200) null,
+    ActivityTheme nvarchar(200) null,
+    Colour nvarchar(200) null,
+    GoodsNum int null,
+    Sort int null,
+    IsEnable nvarchar(200) null
+)
+GO
+
 create table PhoneHomeBannerTable (
     ID int identity(1,1) primary key,
     CustomerCode nvarchar(200) null,
@@ -1075,6 +1147,15 @@ create table PictureBaseTable (
     Json nvarchar(max) null,
     ModiftyUser nvarchar(200) null,
     ModiftyTime datetime null
+)
+GO
+
+create table PsPrintOrder (
+    ID int identity(1,1) primary key,
+    CustomerCode nvarchar(200) null,
+    TicketCode nvarchar(200) null,
+    AddUser nvarchar(200) null,
+    AddTime datetime null
 )
 GO
 
@@ -1372,7 +1453,10 @@ create table WarehouseInTrueTicket (
     RecordTime datetime null,
     HandCharge decimal(18,2) null,
     ConvertTicketCode nvarchar(200) null,
-    Note nvarchar(max) null
+    Note nvarchar(max) null,
+    Auditor1Time datetime null,
+    Auditor1Result nvarchar(200) null,
+    Auditor1Note nvarchar(max) null
 )
 GO
 
@@ -1397,7 +1481,9 @@ create table WarehouseInTrueTicketDetail (
     ValueDate datetime null,
     Expiration int null,
     LotNumberNo nvarchar(200) null,
-    Note nvarchar(max) null
+    Note nvarchar(max) null,
+    Unit nvarchar(200) null,
+    StoreID int null
 )
 GO
 
@@ -1459,7 +1545,8 @@ create table WareHouseOrderTicketDetail (
     DiscountPrice decimal(18,2) null,
     SaleAmount decimal(18,2) null,
     DiscountAmount decimal(18,2) null,
-    Buyprice decimal(18,2) null
+    Buyprice decimal(18,2) null,
+    Note nvarchar(max) null
 )
 GO
 
@@ -1724,8 +1811,7 @@ create table WareHouseReturnTicketDetail (
     SaletPrice decimal(18,2) null,
     PsConUserName nvarchar(200) null,
     PsConTrueName nvarchar(200) null,
-    ReturnNote nvarchar(max) null,
-    CustomerCode nvarchar(200) null
+    ReturnNote nvarchar(max) null
 )
 GO
 
@@ -1839,7 +1925,7 @@ GO
 
 create view GoodsPictureInfSingleView_yas as
 select * from GoodsPictureInf
-where ID in (select min(ID) from GoodsPictureInf where IsEnable='是' group by CustomerCode, GoodsCode)
+where ID in (select min(ID) from GoodsPictureInf where IsEnable='启用' group by CustomerCode, GoodsCode)
 GO
 
 create view GoodsRankPriceView as
@@ -1892,9 +1978,9 @@ left join Goods as g on p.CustomerCode=g.CustomerCode and p.GoodsCode=g.GoodsCod
 GO
 
 create view WareHouseReturnTicketDetailView as
-select d.*, h.TicketStare, h.ConvrTicket, h.TicketType, h.Auditor1Result, h.AddDate, h.IsReturn
+select d.*, h.CustomerCode, h.TicketStare, h.ConvrTicket, h.TicketType, h.Auditor1Result, h.AddDate, h.IsReturn
 from WareHouseReturnTicketDetail as d
-inner join WareHouseReturnTicket as h on d.CustomerCode=h.CustomerCode and d.TicketCodeTic=h.TicketCodeTic
+inner join WareHouseReturnTicket as h on d.TicketCodeTic=h.TicketCodeTic
 GO
 
 -- Stock per goods: received (in true tickets) minus sent (out true tickets) once Auditor5Result is '已处理';

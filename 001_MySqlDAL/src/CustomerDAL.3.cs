@@ -91,13 +91,12 @@ order by Sort asc";
 inner join GoodsChangePriceInfView as a on g.CustomerCode=a.CustomerCode and g.GoodsCode=a.GoodsCode
 left join GoodsPictureInfSingleView_yas as b on a.CustomerCode=b.CustomerCode and a.GoodsCode=b.GoodsCode
 left join GoodsRankPriceView as x on a.CustomerCode=x.CustomerCode and a.GoodsCode=x.GoodsCode
-where g.CustomerCode=@CustomerCode and g.ActivityTheme=@ActivityTheme and a.IsEnable='是'
-and a.Area in (select Area from ClientStoreAccountNoView where AccountNo=@userid and CustomerCode=@CustomerCode)
+where g.CustomerCode=@CustomerCode and g.ActivityTheme=@ActivityTheme and a.IsEnable='是' and a.Area=@Area
 order by g.Sort asc" + SkipPages(0, Number);
             SqlParameter[] param = {
                 new SqlParameter("@CustomerCode", _CustomerCode ?? ""),
                 new SqlParameter("@ActivityTheme", ActivityTheme ?? ""),
-                new SqlParameter("@userid", userid ?? "")
+                new SqlParameter("@Area", ClientAreaReturn(userid))
             };
             return SqlHelper.GetDataTable(sql, CommandType.Text, param);
         }
@@ -160,12 +159,11 @@ order by a.GoodsName asc";
         {
             string sql = @"select a.CagegoryID,a.CategoryName,a.GoodsCode,a.GoodsName,a.DictCode,a.DictContent,a.SaleNewPrice,a.KeyWord,a.Rank,a.ProportionValue,a.Note,b.PictureUrl from GoodsChangePriceInfView as a
 left join GoodsPictureInfSingleView_yas as b on a.CustomerCode=b.CustomerCode and a.GoodsCode=b.GoodsCode
-where a.CustomerCode=@CustomerCode and a.GoodsCode=@GoodsCode
-and a.Area in (select Area from ClientStoreAccountNoView where AccountNo=@userid and CustomerCode=@CustomerCode)";
+where a.CustomerCode=@CustomerCode and a.GoodsCode=@GoodsCode and a.Area=@Area";
             SqlParameter[] param = {
                 new SqlParameter("@CustomerCode", _CustomerCode ?? ""),
                 new SqlParameter("@GoodsCode", GoodsCode ?? ""),
-                new SqlParameter("@userid", userid ?? "")
+                new SqlParameter("@Area", ClientAreaReturn(userid))
             };
             return SqlHelper.GetDataTable(sql, CommandType.Text, param);
         }
@@ -193,13 +191,13 @@ and a.Area in (select Area from ClientStoreAccountNoView where AccountNo=@userid
         {
             string sql = @"select a.CagegoryID,a.CategoryName,a.GoodsCode,a.GoodsName,a.DictCode,a.DictContent,a.SaleNewPrice,b.PictureUrl from GoodsChangePriceInfView as a
 left join GoodsPictureInfSingleView_yas as b on a.CustomerCode=b.CustomerCode and a.GoodsCode=b.GoodsCode
-where a.CustomerCode=@CustomerCode and a.IsEnable='是'
-and a.Area in (select Area from ClientStoreAccountNoView where AccountNo=@AccountNo and CustomerCode=@CustomerCode)
+where a.CustomerCode=@CustomerCode and a.IsEnable='是' and a.Area=@Area
 and a.GoodsCode not in (select GoodsCode from ClientCommonGoods where AccountNo=@AccountNo and CustomerCode=@CustomerCode)
 order by a.CategoryName asc,a.GoodsName asc";
             SqlParameter[] param = {
                 new SqlParameter("@CustomerCode", _CustomerCode ?? ""),
-                new SqlParameter("@AccountNo", AccountNO ?? "")
+                new SqlParameter("@AccountNo", AccountNO ?? ""),
+                new SqlParameter("@Area", ClientAreaReturn(AccountNO))
             };
             return SqlHelper.GetDataTable(sql, CommandType.Text, param);
         }
@@ -237,11 +235,10 @@ values(@CustomerCode,@userid,@GoodsCode,@SpecificationID,@GoodsName,@DictContent
 
         public int Post_ClientPurchaseCarTable_Update(string useid, GoodsDetailsModel model)
         {
-            string sql = "update ClientPurchaseCarTable set BuyNumber=@BuyNumber,SalePrice=@SalePrice,AddTime=@AddTime where CustomerCode=@CustomerCode and userid=@userid and GoodsCode=@GoodsCode";
+            string sql = "update ClientPurchaseCarTable set BuyNumber=@BuyNumber,SalePrice=@SalePrice where CustomerCode=@CustomerCode and userid=@userid and GoodsCode=@GoodsCode";
             SqlParameter[] param = {
                 new SqlParameter("@BuyNumber", model.BuyNumber),
                 new SqlParameter("@SalePrice", model.SalePrice),
-                new SqlParameter("@AddTime", DateTime.Now),
                 new SqlParameter("@CustomerCode", _CustomerCode ?? ""),
                 new SqlParameter("@userid", useid ?? ""),
                 new SqlParameter("@GoodsCode", model.GoodsCode ?? "")
@@ -257,12 +254,12 @@ values(@CustomerCode,@userid,@GoodsCode,@SpecificationID,@GoodsName,@DictContent
             string sql = @"select a.CagegoryID,a.CategoryName,a.GoodsCode,a.GoodsName,a.DictCode,a.DictContent,a.SaleNewPrice,a.KeyWord,a.Rank,a.ProportionValue,a.Note,b.PictureUrl,c.BuyNumber from ClientPurchaseCarTable as c
 inner join GoodsChangePriceInfView as a on c.CustomerCode=a.CustomerCode and c.GoodsCode=a.GoodsCode
 left join GoodsPictureInfSingleView_yas as b on a.CustomerCode=b.CustomerCode and a.GoodsCode=b.GoodsCode
-where c.CustomerCode=@CustomerCode and c.userid=@userid and a.IsEnable='是'
-and a.Area in (select Area from ClientStoreAccountNoView where AccountNo=@userid and CustomerCode=@CustomerCode)
+where c.CustomerCode=@CustomerCode and c.userid=@userid and a.IsEnable='是' and a.Area=@Area
 order by c.AddTime asc";
             SqlParameter[] param = {
                 new SqlParameter("@CustomerCode", _CustomerCode ?? ""),
-                new SqlParameter("@userid", useid ?? "")
+                new SqlParameter("@userid", useid ?? ""),
+                new SqlParameter("@Area", ClientAreaReturn(useid))
             };
             return SqlHelper.GetDataTable(sql, CommandType.Text, param);
         }
@@ -342,11 +339,11 @@ values(@CustomerCode,@TicketCodeDate,@CustomerName,@AllMoney,@ClientNo,@ClientNa
 
         #region 账号
         /// <summary>
-        /// 与该账号同一商家的所有账号及地址
+        /// 与该账号同一商家的所有账号及地址（账号没有填的取商家的）
         /// </summary>
         public DataTable Get_Client_AddressByAccount(string accountNo)
         {
-            string sql = @"select a.AccountNo,a.MajorSub,a.Address,a.ClientNo,a.ClientName,b.TelNo,a.ClientArea from ClientAccountInfo as a
+            string sql = @"select a.AccountNo,a.MajorSub,ISNULL(a.Address,b.Address) as Address,a.ClientNo,ISNULL(a.ClientName,b.ClientName) as ClientName,b.TelNo,ISNULL(a.ClientArea,b.ClientArea) as ClientArea from ClientAccountInfo as a
 left join ClientInfo as b on a.CustomerCode=b.CustomerCode and a.ClientNo=b.ClientNo
 where a.CustomerCode=@CustomerCode and a.ClientNo in (select ClientNo from ClientAccountInfo where AccountNo=@AccountNo and CustomerCode=@CustomerCode)
 order by a.MajorSub asc,a.AccountNo asc";

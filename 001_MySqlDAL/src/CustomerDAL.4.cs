@@ -17,20 +17,20 @@ namespace MySqlDAL
         public DataTable getClientCapitalDetail(string ClientNo, string EndDate, int skipsize, int pageSize)
         {
             string sql = "select ID,Accounttype,InoutType,Money,Recdate from ClientCapitalDetail where CustomerCode=@CustomerCode and ClientNo=@ClientNo and Isenable='是'";
-            Dictionary<string, string> sp = new Dictionary<string, string>();
-            sp.Add("CustomerCode", _CustomerCode ?? "");
-            sp.Add("ClientNo", ClientNo ?? "");
+            List<SqlParameter> param = new List<SqlParameter>();
+            param.Add(new SqlParameter("@CustomerCode", _CustomerCode ?? ""));
+            param.Add(new SqlParameter("@ClientNo", ClientNo ?? ""));
             if (!string.IsNullOrEmpty(EndDate))
             {
                 sql += " and Recdate<@EndDate";
-                sp.Add("EndDate", DataHelper.ToDateTime(EndDate).Date.AddDays(1).ToString("yyyy-MM-dd"));
+                param.Add(new SqlParameter("@EndDate", DataHelper.ToDateTime(EndDate).Date.AddDays(1)));
             }
             sql += " order by Recdate desc,ID desc";
             if (pageSize > 0)
             {
                 sql += SkipPages(skipsize, pageSize);
             }
-            return SqlHelper.GetDataTable(sql, CommandType.Text, DataHelper.ToSqlParameter(sp));
+            return SqlHelper.GetDataTable(sql, CommandType.Text, param.ToArray());
         }
 
         /// <summary>
@@ -48,18 +48,18 @@ namespace MySqlDAL
         {
             string sql = @"select InoutType,SUM(Money) as Money from ClientCapitalDetail
 where CustomerCode=@CustomerCode and ClientNo=@ClientNo and Isenable='是' and Recdate>=@BeginDate and Recdate<@EndDate";
-            Dictionary<string, string> sp = new Dictionary<string, string>();
-            sp.Add("CustomerCode", _CustomerCode ?? "");
-            sp.Add("ClientNo", ClientNo ?? "");
-            sp.Add("BeginDate", DataHelper.ToDateTime(EndTime).ToString("yyyy-MM-dd"));
-            sp.Add("EndDate", DataHelper.ToDateTime(NextdayMonth).ToString("yyyy-MM-dd"));
+            List<SqlParameter> param = new List<SqlParameter>();
+            param.Add(new SqlParameter("@CustomerCode", _CustomerCode ?? ""));
+            param.Add(new SqlParameter("@ClientNo", ClientNo ?? ""));
+            param.Add(new SqlParameter("@BeginDate", DataHelper.ToDateTime(EndTime)));
+            param.Add(new SqlParameter("@EndDate", DataHelper.ToDateTime(NextdayMonth)));
             if (!string.IsNullOrEmpty(TicketCode))
             {
                 sql += " and ISNULL(PayTickeCode,'')<>@TicketCode";
-                sp.Add("TicketCode", TicketCode);
+                param.Add(new SqlParameter("@TicketCode", TicketCode));
             }
             sql += " group by InoutType";
-            return SqlHelper.GetDataTable(sql, CommandType.Text, DataHelper.ToSqlParameter(sp));
+            return SqlHelper.GetDataTable(sql, CommandType.Text, param.ToArray());
         }
 
         /// <summary>
@@ -93,7 +93,7 @@ where CustomerCode=@CustomerCode and ClientNo=@ClientNo and Isenable='是' and R
         {
             string sql = @"select a.ID,a.CouponID,a.CouponName,b.CouponNumerica,b.EnoughDiscount,a.ReceiveTime,a.DeadLine,a.CouponState,a.UseTicketCode from CouponReceiveUseInf as a
 inner join CouponAnnounce as b on a.CouponID=b.ID and a.CustomerCode=b.CustomerCode
-where a.CustomerCode=@CustomerCode and a.ClientNo=@ClientNo and b.EnoughDiscount<=@OrderMoney and a.DeadLine>=@Now
+where a.CustomerCode=@CustomerCode and a.ClientNo=@ClientNo and ISNULL(b.EnoughDiscount,0)<=@OrderMoney and a.DeadLine>=@Now
 and (a.CouponState='有效' or (a.CouponState='已使用' and a.UseTicketCode=@TicketCode and @TicketCode<>''))
 order by b.CouponNumerica desc,a.DeadLine asc";
             SqlParameter[] param = {

@@ -529,12 +529,11 @@ from ClientInfo as a where a.CustomerCode=@CustomerCode";
         }
 
         /// <summary>
-        /// 每个商家最近一张未作废的订单（rn=1）
+        /// 每个商家最近一次未作废订单的日期（只取最近一张，rn 为1）
         /// </summary>
         public DataTable Get_MapSignData_Order()
         {
-            string sql = @"select ClientNo,AddDate,rn from (select ClientNo,AddDate,ROW_NUMBER() over(partition by ClientNo order by AddDate desc) as rn
-from WareHouseOrderTicket where CustomerCode=@CustomerCode and ISNULL(State,'')!='已作废') as t where rn=1";
+            string sql = "select ClientNo,max(AddDate) as AddDate,1 as rn  from WareHouseOrderTicket where CustomerCode=@CustomerCode and ISNULL(State,'')!='已作废' group by ClientNo";
             SqlParameter[] param = { new SqlParameter("@CustomerCode", _CustomerCode ?? "") };
             return SqlHelper.GetDataTable(sql, CommandType.Text, param);
         }

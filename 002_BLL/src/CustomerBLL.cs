@@ -71,7 +71,7 @@ namespace BLL
         /*
           * 实现 当key 过期时，处理相应逻辑的示例 自动到期删除订单
           */
-        RedisInit InitReadis(string _CustomerCode)
+        public RedisInit InitReadis(string _CustomerCode)
         {
             try
             {

@@ -370,9 +370,9 @@ namespace BLL
 
                 //形成入库单号自增
                 int inCode = DataHelper.ToInt(CDAL.CommonGetSystemMaxCode("WarehouseInTrueTicket", "TicketCode",
-                    DataHelper.ToDateTicketString("RK"), 5, null));
+                    DataHelper.ToDateTicketString("RK"), 5, null, true));
                 int inCodeTic = DataHelper.ToInt(CDAL.CommonGetSystemMaxCode("WarehouseInTrueTicket", "TicTicketCode",
-                    DataHelper.ToDateTicketString("RK"), 3, new Hashtable() { { "CustomerCode", _CustomerCode } }));
+                    DataHelper.ToDateTicketString("RK"), 3, new Hashtable() { { "CustomerCode", _CustomerCode } }, true));
 
                 var _DirInTicket = new Dictionary<string, string>();
                 var c = new ca { list = list, now = now, dtReturnTotal = dtReturnTotal, returnGoodsModel_Total = returnGoodsModel_Total, _SQLpre = _SQLpre };

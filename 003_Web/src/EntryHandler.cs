@@ -1,8 +1,11 @@
 using System;
+using System.Configuration;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Web;
+using BLL.ralsario_huifuHelp.BasePaySdk;
+using MySqlDAL;
 
 namespace Web
 {
@@ -18,6 +21,11 @@ namespace Web
         public void ProcessRequest(HttpContext context)
         {
             string[] parts = context.Request.Path.Trim('/').Split('/');
+            if (context.Request.Path.EndsWith("/OpenWebservice.asmx/ZsAndHfPayNotifty"))
+            {
+                context.Response.Write(PayNotify(context));
+                return;
+            }
             Type service = parts.Length == 2 && Services.Contains(parts[0]) ? Type.GetType("BLL." + parts[0] + ", BLL") : null;
             MethodInfo method = service == null ? null : service.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)
                 .Where(m => m.Name == parts[1] && m.ReturnType == typeof(string))
@@ -31,6 +39,17 @@ namespace Web
             object[] args = method.GetParameters().Select(p => Bind(p, Field(context, p.Name))).ToArray();
             context.Response.ContentType = "application/json; charset=utf-8";
             context.Response.Write((string)method.Invoke(Activator.CreateInstance(service), args));
+        }
+
+        /// <summary>
+        /// 支付网关异步通知：按商户私有域（下单时的 mer_priv）向网关查询该流水，已支付则入账
+        /// </summary>
+        private static string PayNotify(HttpContext context)
+        {
+            GraspPayData data = new Notify(new HttpContextWrapper(context)).GetNotifyData();
+            var priv = data.getDic(DataHelper.ToStringNew(data.GetValue("mer_priv")));
+            return new BLL.WxHelpBLL().QueryOrder(priv["CustomerCode"], ConfigurationManager.AppSettings["InterfacePassword"], "",
+                DataHelper.ToStringNew(data.GetValue("req_date")), priv["lsh"], priv["TicketCode"], "通知");
         }
 
         private static string Field(HttpContext context, string name)
