@@ -13,14 +13,14 @@ namespace Tests
     /// <summary>Customer side, part A (CustomerBLL.cs, .2) through CustomerBLL's entry methods, tenant TA, interface account userA.</summary>
     public class CustomerATests
     {
-        const string U = "userA", P = "<interface-password>", T = "TA";
+        const string U = "TA", P = "<interface-password>", T = "TA";
 
         // Codes end in a per-run number, so runs sharing one database don't see each other's rows.
         static readonly string R = (DateTime.Now.Ticks / 10000 % 100000000).ToString("00000000");
 
         static CustomerATests()
         {
-            Sql("insert into ClientAccountInfo(AccountNo,CustomerCode,MajorSub,IsLocked) values(@p0,@p1,'主','启用')", U, T);
+            Sql("insert into Customer(CustomerCode) values(@p0)", T);
         }
 
         static void Sql(string sql, params object[] values)
@@ -144,8 +144,6 @@ values(@p0,@p1,@p2,'TA客户','TA东区',@p3,@p4,'未处理',@p5,@p6,@p7,1,10)",
         [Fact]
         public void RedisExpiry_OfAnOrdersKeyVoidsTheExpiredOrder()
         {
-            // The expiry handler logs in with the key's first part, the tenant code.
-            Sql("insert into ClientAccountInfo(AccountNo,CustomerCode,MajorSub,IsLocked) values(@p0,@p0,'主','启用')", T);
             Order("XSTA0030" + R, "TAGK00002" + R, "ta_m" + R, DateTime.Now.AddMinutes(-1));
             var bll = new CustomerBLL();
             RdisClass.RedisData._conn = null; // as in a fresh process: the first RedisRemove subscribes to expired keys

@@ -12,7 +12,7 @@ namespace Tests
     /// <summary>Customer side, part B (customerBLL.3.cs, CustomerBLL.4.cs) through CustomerBLL's entry methods, tenant TB, interface account userB.</summary>
     public class CustomerBTests
     {
-        const string U = "userB", P = "<interface-password>", T = "TB";
+        const string U = "TB", P = "<interface-password>", T = "TB";
 
         // Codes end in a per-run number, so runs sharing one database don't see each other's rows.
         static readonly string R = (DateTime.Now.Ticks / 10000 % 100000000).ToString("00000000");
@@ -20,7 +20,7 @@ namespace Tests
 
         static CustomerBTests()
         {
-            Sql("insert into ClientAccountInfo(AccountNo,CustomerCode,MajorSub,IsLocked) values(@p0,@p1,'主','启用')", U, T);
+            Sql("insert into Customer(CustomerCode) values(@p0)", T);
             Sql("insert into AreaInf(CustomerCode,Area,IsEnable) values(@p0,@p1,'是')", T, Area);
             Sql("insert into ClientInfo(CustomerCode,ClientNo,ClientName,ClientArea,TelNo) values(@p0,@p1,'TB客户',@p2,'13900000000')", T, Client, Area);
             Sql(@"insert into Goods(CustomerCode,GoodsCode,GoodsName,DictCode,DictContent,SaleNewPrice,ProportionValue,Note,IsEnable,CagegoryID,CategoryName,KeyWord)

@@ -16,11 +16,11 @@ namespace Tests
     /// <summary>Customer side, part C (CustomerBLL.5-8, WxHelpBLL) through their entry methods, tenant TC, interface account userC.</summary>
     public class CustomerCTests
     {
-        const string U = "userC", P = "<interface-password>", T = "TC";
+        const string U = "TC", P = "<interface-password>", T = "TC";
 
         static CustomerCTests()
         {
-            Sql("insert into ClientAccountInfo(AccountNo,CustomerCode,MajorSub,IsLocked) values(@p0,@p1,'主','启用')", U, T);
+            Sql("insert into Customer(CustomerCode) values(@p0)", T);
             Sql("insert into CompanyWxSettingTable(CustomerCode,DomainName,XcxAppID,XcxSecret,WxAppID,WxSecret,PayHfMchID) values(@p0,'c.test','wxC','secC','gzhC','gsecC','HFC01')", T);
         }
 

@@ -81,13 +81,14 @@ namespace Tests
         {
             var memory = new MemoryAppender();
             log4net.Config.BasicConfigurator.Configure(memory);
-            LogNet.WriteLog("a", LogNetType.Sql);
-            LogNet.WriteLog("b", LogNetType.OnlinePay);
-            LogNet.WriteLog("c", LogNetType.Commom);
-            LogNet.WriteLog("d");
-            LogNet.WriteLog("e", new Exception("x"));
-            var events = memory.GetEvents();
-            Assert.Equal(new[] { "loginfo_sql", "loginfo_zf", "loginfo_Commom", "loginfo", "logerror" }, events.Select(e => e.LoggerName));
+            LogNet.WriteLog("route a", LogNetType.Sql);
+            LogNet.WriteLog("route b", LogNetType.OnlinePay);
+            LogNet.WriteLog("route c", LogNetType.Commom);
+            LogNet.WriteLog("route d");
+            LogNet.WriteLog("route f", LogNetType.INFO);
+            LogNet.WriteLog("route e", new Exception("x"));
+            var events = memory.GetEvents().Where(e => e.RenderedMessage.StartsWith("route ")).ToArray();
+            Assert.Equal(new[] { "loginfo_sql", "loginfo_zf", "loginfo_Commom", "loginfo", "loginfo", "logerror" }, events.Select(e => e.LoggerName));
             Assert.Equal(Level.Error, events.Last().Level);
         }
 

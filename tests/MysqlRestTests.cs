@@ -12,11 +12,11 @@ namespace Tests
     /// <summary>The rest of MysqlBLL (.6, .16, .17, .19, .20, .asmx, .BLL) through its entry methods, tenant TH, interface account userH.</summary>
     public class MysqlRestTests
     {
-        const string U = "userH", P = "<interface-password>", T = "TH";
+        const string U = "TH", P = "<interface-password>", T = "TH";
 
         static MysqlRestTests()
         {
-            Sql("insert into ClientAccountInfo(AccountNo,CustomerCode,MajorSub,IsLocked) values(@p0,@p1,'主','启用')", U, T);
+            Sql("insert into Customer(CustomerCode) values(@p0)", T);
         }
 
         static void Sql(string sql, params object[] values)

@@ -12,11 +12,11 @@ namespace Tests
     /// <summary>Operations, part G (MysqlBLL.7, .8, .12-.15, .18, BathOrderHandBLL) through MysqlBLL's entry methods, tenant TG, interface account userG.</summary>
     public class OperationsGTests
     {
-        const string U = "userG", P = "<interface-password>", T = "TG";
+        const string U = "TG", P = "<interface-password>", T = "TG";
 
         static OperationsGTests()
         {
-            Sql("insert into ClientAccountInfo(AccountNo,CustomerCode,MajorSub,IsLocked) values(@p0,@p1,'主','启用')", U, T);
+            Sql("insert into Customer(CustomerCode) values(@p0)", T);
             Sql("insert into SupplierInfo(CustomerCode,SupplierNo,SupplierName,ResponsiblePersonNo,ResponsiblePersonName,GoodsAddress) values(@p0,'GS1','G菜农','gBuy','G采购','G市场')", T);
             Sql(@"insert into Goods(CustomerCode,GoodsCode,GoodsName,SaleNewPrice,ProportionValue,IsEnable,ParentCagegoryID,ParentCagegoryName,CagegoryID,CategoryName,DictCode,DictContent,MeasureUnit,SupplierNo,SupplierName)
 values(@p0,'GG1','G白菜',5,1,'是','GP1','G蔬菜','GC1','G叶菜','1','斤','斤','GS1','G菜农'),(@p0,'GG2','G土豆',2,1,'是','GP1','G蔬菜','GC2','G根茎','1','斤','斤','GS1','G菜农'),

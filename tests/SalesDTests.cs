@@ -12,11 +12,11 @@ namespace Tests
     /// <summary>Sales side, part D (MysqlBLL.cs, .2, .3) through MysqlBLL's entry methods, tenant TD, interface account userD.</summary>
     public class SalesDTests
     {
-        const string U = "userD", P = "<interface-password>", T = "TD";
+        const string U = "TD", P = "<interface-password>", T = "TD";
 
         static SalesDTests()
         {
-            Sql("insert into ClientAccountInfo(AccountNo,CustomerCode,MajorSub,IsLocked) values(@p0,@p1,'主','启用')", U, T);
+            Sql("insert into Customer(CustomerCode) values(@p0)", T);
         }
 
         static void Sql(string sql, params object[] values)
@@ -94,7 +94,7 @@ values(@p0,'销售发放','是','D满减券','满金额减','时间段','2020-01
         public void ClientMaster_NewClientGetsAccountStoreAndChannel_AndNamesAndPhonesStayUnique()
         {
             Sql("insert into SysUser(CustomerCode,UserName,TrueName) values(@p0,'xsD','销售丁')", T);
-            Sql("insert into Customer(CustomerCode,CustomerName) values(@p0,'丁公司')", T);
+            Sql("update Customer set CustomerName='丁公司' where CustomerCode=@p0", T);
             var bll = new MysqlBLL();
             string json = "{\"ClientName\":\"D新店\",\"ClientArea\":\"D东区\",\"Address\":\"D路1号\",\"TelPerson\":\"王五\",\"TelNo\":\"13800138111\",\"ChannelID\":\"DP1\",\"ChannelName\":\"D餐饮\",\"PayType\":\"货到付款\"}";
             var r = Call(bll.Post_ClientInfo_Insert(U, P, json, "xsD"));

@@ -12,11 +12,11 @@ namespace Tests
     /// <summary>Sales side, part E (MysqlBLL.4, .5, .9) through MysqlBLL's entry methods, tenant TE, interface account userE.</summary>
     public class SalesETests
     {
-        const string U = "userE", P = "<interface-password>", T = "TE";
+        const string U = "TE", P = "<interface-password>", T = "TE";
 
         static SalesETests()
         {
-            Sql("insert into ClientAccountInfo(AccountNo,CustomerCode,MajorSub,IsLocked) values(@p0,@p1,'主','启用')", U, T);
+            Sql("insert into Customer(CustomerCode) values(@p0)", T);
             Sql("insert into SysUser(CustomerCode,UserName,TrueName,IsLocked,Password) values(@p0,'Exs1','E销售一',0,'pw'),(@p0,'Exs2','E销售二',1,'pw')", T);
             Sql("insert into WorkerAreaInf(CustomerCode,woId,Area) values(@p0,'Exs1','E东区')", T);
         }

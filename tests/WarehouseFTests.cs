@@ -13,11 +13,11 @@ namespace Tests
     /// through MysqlBLL's entry methods, tenant TF, interface account userF.</summary>
     public class WarehouseFTests
     {
-        const string U = "userF", P = "<interface-password>", T = "TF";
+        const string U = "TF", P = "<interface-password>", T = "TF";
 
         static WarehouseFTests()
         {
-            Sql("insert into ClientAccountInfo(AccountNo,CustomerCode,MajorSub,IsLocked) values(@p0,@p1,'主','启用')", U, T);
+            Sql("insert into Customer(CustomerCode) values(@p0)", T);
             Sql("insert into SysUser(CustomerCode,UserName,TrueName) values(@p0,'wF','F仓管')", T);
             Sql("insert into Goods(CustomerCode,GoodsCode,GoodsName,CagegoryID,CategoryName,ParentCagegoryID,ParentCagegoryName,DictCode,DictContent,IsEnable) values(@p0,'FG1','F白菜','FC1','F叶菜','FP1','F蔬菜','1','斤','是'),(@p0,'FG2','F土豆','FC2','F根茎','FP1','F蔬菜','1','斤','是')", T);
         }

@@ -9,14 +9,15 @@ namespace MySqlDAL
     public partial class CustomerDAL : DAL
     {
         /// <summary>
-        /// 商户账号 获取授权码（DAL.CustomerCodeReturn 在 SysUser 查不到时回落到这里）
+        /// 客户端接口账号即商户编码（订单过期、支付通知也只凭商户编码调用），返回该编码；不存在返回 ""
+        /// DAL.CustomerCodeReturn 在 SysUser 查不到时回落到这里
         /// </summary>
         public new string CustomerCodeReturn(string userid)
         {
-            string commandText = "select CustomerCode from ClientAccountInfo where AccountNo=@AccountNo";
+            string commandText = "select CustomerCode from Customer where CustomerCode=@CustomerCode";
             SqlParameter[] parameters = new SqlParameter[1]
             {
-                new SqlParameter("AccountNo", userid ?? "")
+                new SqlParameter("CustomerCode", userid ?? "")
             };
             DataTable dataTable = SqlHelper.GetDataTable(commandText, CommandType.Text, parameters);
             if (dataTable == null || dataTable.Rows.Count == 0)

@@ -139,7 +139,7 @@ namespace BLL
                     }
                 }
                 if (CDAL.CommonTranBathSqlPar(bathSqlModel_List))
-                    Tools.MD_OK(json_model, "", "保存数据成功");
+                    Tools.MD_OK(json_model, "", "保存数据成功" + msg);
                 else
                 {
                     Tools.MD_fail(json_model, "保存回库数据失败", "");

@@ -54,7 +54,7 @@ namespace Web
 
         private static string Field(HttpContext context, string name)
         {
-            return context.Request.Form[name] ?? context.Request.QueryString[name];
+            return context.Request.Unvalidated.Form[name] ?? context.Request.Unvalidated.QueryString[name];
         }
 
         private static object Bind(ParameterInfo p, string value)

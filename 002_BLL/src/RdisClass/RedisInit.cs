@@ -11,9 +11,11 @@ namespace RdisClass
     {
         public static ConnectionMultiplexer _conn;
 
+        private static readonly string Address = ConfigurationManager.AppSettings["RedisConnection"] ?? "127.0.0.1:6379";
+
         internal static ConnectionMultiplexer Connect()
         {
-            return ConnectionMultiplexer.Connect(ConfigurationManager.AppSettings["RedisConnection"] ?? "127.0.0.1:6379");
+            return ConnectionMultiplexer.Connect(Address);
         }
     }
 

@@ -1,0 +1,26 @@
+using System;
+using System.Runtime.CompilerServices;
+
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    internal sealed class ModuleInitializerAttribute : Attribute { }
+}
+
+namespace Tests
+{
+    /// <summary>
+    /// Under Mono, once a test sets HttpContext.Current the process reads settings through the web configuration,
+    /// which does not see Tests.dll.config: the settings the code keeps in static fields are read first, here.
+    /// </summary>
+    internal static class Settings
+    {
+        [ModuleInitializer]
+        internal static void ReadFirst()
+        {
+            RuntimeHelpers.RunClassConstructor(typeof(MySqlDAL.MySqlHelper).TypeHandle);
+            RuntimeHelpers.RunClassConstructor(typeof(BLL.WxHelpBLL).TypeHandle);
+            RuntimeHelpers.RunClassConstructor(typeof(RdisClass.RedisData).TypeHandle);
+        }
+    }
+}
