@@ -1,12 +1,11 @@
 using System;
-using System.Data;
-using System.Data.SqlClient;
 using System.Linq;
 using System.Threading;
 using BLL;
 using MySqlDAL;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Tests.Db;
 
 namespace Tests
 {
@@ -22,19 +21,6 @@ namespace Tests
         {
             Sql("insert into Customer(CustomerCode) values(@p0)", T);
         }
-
-        static void Sql(string sql, params object[] values)
-        {
-            var ps = values.Select((v, i) => new SqlParameter("@p" + i, v ?? DBNull.Value)).ToArray();
-            Assert.True(new MySqlHelper().ExcuteNonQuery(sql, CommandType.Text, ps) > 0, sql);
-        }
-
-        static string One(string sql, params object[] values) =>
-            new MySqlHelper().ExecuteScalar(sql, CommandType.Text, values.Select((v, i) => new SqlParameter("@p" + i, v)).ToArray());
-
-        static JObject Call(string json) => JObject.Parse(json);
-
-        static JArray Rows(JObject r) => JArray.Parse((string)r["result"]);
 
         static void Account(string no, string clientNo, string majorSub, string pwd = "p1", string openid = null, string locked = "启用") =>
             Sql("insert into ClientAccountInfo(AccountNo,CustomerCode,ClientNo,MajorSub,Password,Openid,IsLocked,AccountName) values(@p0,@p1,@p2,@p3,@p4,@p5,@p6,@p0)", no, T, clientNo, majorSub, pwd, openid, locked);

@@ -1,11 +1,10 @@
 using System;
-using System.Data;
-using System.Data.SqlClient;
 using System.Linq;
 using BLL;
 using MySqlDAL;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Tests.Db;
 
 namespace Tests
 {
@@ -30,19 +29,6 @@ values(@p0,@p1,@p2,'S2','斤',5,1,'','是','TBC1','TB叶菜','')", T, G2, "TB菠
             Sql("insert into GoodsChangePriceInf(CustomerCode,GoodsCode,Area,UnitPrice) values(@p0,@p1,@p2,3.5)", T, G1, Area);
             Sql("insert into GoodsPictureInf(CustomerCode,GoodsCode,GoodsName,PictureUrl,VideoUrl,PictureNum,IsEnable) values(@p0,@p1,'TB白菜','/p/1.jpg','',1,'启用')", T, G1);
         }
-
-        static void Sql(string sql, params object[] values)
-        {
-            var ps = values.Select((v, i) => new SqlParameter("@p" + i, v ?? DBNull.Value)).ToArray();
-            Assert.True(new MySqlHelper().ExcuteNonQuery(sql, CommandType.Text, ps) > 0, sql);
-        }
-
-        static string One(string sql, params object[] values) =>
-            new MySqlHelper().ExecuteScalar(sql, CommandType.Text, values.Select((v, i) => new SqlParameter("@p" + i, v)).ToArray());
-
-        static JObject Call(string json) => JObject.Parse(json);
-
-        static JArray Rows(JObject r) => JArray.Parse((string)r["result"]);
 
         /// <summary>A merchant account of the test client (the client's area gives its prices).</summary>
         static string Account(string name)

@@ -10,6 +10,7 @@ using BLL;
 using MySqlDAL;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Tests.Db;
 
 namespace Tests
 {
@@ -24,22 +25,6 @@ namespace Tests
             Sql("insert into CompanyWxSettingTable(CustomerCode,DomainName,XcxAppID,XcxSecret,WxAppID,WxSecret,PayHfMchID) values(@p0,'c.test','wxC','secC','gzhC','gsecC','HFC01')", T);
         }
 
-        static void Sql(string sql, params object[] values)
-        {
-            var ps = values.Select((v, i) => new SqlParameter("@p" + i, v ?? DBNull.Value)).ToArray();
-            Assert.True(new MySqlHelper().ExcuteNonQuery(sql, CommandType.Text, ps) > 0, sql);
-        }
-
-        static string Scalar(string sql, params object[] values)
-        {
-            var ps = values.Select((v, i) => new SqlParameter("@p" + i, v ?? DBNull.Value)).ToArray();
-            return new MySqlHelper().ExecuteScalar(sql, CommandType.Text, ps);
-        }
-
-        static JObject Call(string json) => JObject.Parse(json);
-
-        static JArray Rows(JObject r) => JArray.Parse((string)r["result"]);
-
         static void Web() => HttpContext.Current = new HttpContext(new HttpRequest("", "http://127.0.0.1/x", ""), new HttpResponse(TextWriter.Null));
 
         [Fact]
@@ -53,19 +38,20 @@ namespace Tests
                 + "{\"GoodsCode\":\"CG2\",\"GoodsName\":\"C土豆\",\"CagegoryID\":\"CC2\",\"CategoryName\":\"C根茎\",\"DictCode\":\"1\",\"DictContent\":\"斤\",\"BuyNumber\":3,\"SalePrice\":4}]"));
             Assert.Equal("ok", (string)dep["isok"]);
             string ch = (string)dep["result"];
-            Assert.Equal("21", Scalar("select CONVERT(int,TotalMoney) from ClientAccountStockTicket where SysTicketCode=@p0", ch));
-            string id1 = Scalar("select ID from ClientAccountInventoryView where GoodsCode='CG1' and ClientNo='CK01'");
-            string id2 = Scalar("select ID from ClientAccountInventoryView where GoodsCode='CG2' and ClientNo='CK01'");
+            Assert.Equal("21", One("select CONVERT(int,TotalMoney) from ClientAccountStockTicket where SysTicketCode=@p0", ch));
+            string id1 = One("select ID from ClientAccountInventoryView where GoodsCode='CG1' and ClientNo='CK01'");
+            string id2 = One("select ID from ClientAccountInventoryView where GoodsCode='CG2' and ClientNo='CK01'");
 
             var pick = Call(bll.Post_ClientPickUpGoods_Insert(U, P, order, "[{\"ID\":" + id1 + ",\"PickNumber\":2},{\"ID\":" + id2 + ",\"PickNumber\":3}]"));
             Assert.Equal("ok", (string)pick["isok"]);
             string qh = (string)pick["result"];
-            Assert.Equal("存货取货|C东区|2", Scalar("select t.TicketType+'|'+t.ClientArea+'|'+CONVERT(nvarchar(10),count(*)) from WareHouseOrderTicket as t inner join WareHouseOrderTicketDetail as d on t.TicketCode=d.TicketCode where t.ConvertTicketCode=@p0 group by t.TicketType,t.ClientArea", qh));
-            Assert.Equal("3", Scalar("select CONVERT(int,Inventory) from ClientAccountInventoryView where ID=@p0", id1));
-            Assert.Equal("0", Scalar("select CONVERT(int,Inventory) from ClientAccountInventoryView where ID=@p0", id2));
+            Assert.Equal("存货取货|C东区|2", One("select t.TicketType+'|'+t.ClientArea+'|'+CONVERT(nvarchar(10),count(*)) from WareHouseOrderTicket as t inner join WareHouseOrderTicketDetail as d on t.TicketCode=d.TicketCode where t.ConvertTicketCode=@p0 group by t.TicketType,t.ClientArea", qh));
+            Assert.Equal("3", One("select CONVERT(int,Inventory) from ClientAccountInventoryView where ID=@p0", id1));
+            Assert.Equal("0", One("select CONVERT(int,Inventory) from ClientAccountInventoryView where ID=@p0", id2));
+            Assert.Equal(new[] { "CG1" }, Rows(Call(bll.Get_ClientStockGoodsList(U, P, "{\"ClientNo\":\"CK01\"}"))).Select(x => (string)x["GoodsCode"]));
             Assert.Contains(qh, Rows(Call(bll.Get_ClientStockOrderList(U, P, "QH", "CK01", "0", "10"))).Select(x => (string)x["SysTicketCode"]));
             Assert.Equal("ok", (string)Call(bll.Post_ClientStockGoodsList_StateUpdate(U, P, "{\"TicketState\":\"已作废\",\"SysTicketCode\":\"" + qh + "\",\"InOrOut\":\"QH\",\"OpUserID\":\"userC\"}"))["isok"]);
-            Assert.Equal("5|已作废", Scalar("select CONVERT(int,Inventory) from ClientAccountInventoryView where ID=@p0", id1) + "|" + Scalar("select State from WareHouseOrderTicket where ConvertTicketCode=@p0", qh));
+            Assert.Equal("5|已作废", One("select CONVERT(int,Inventory) from ClientAccountInventoryView where ID=@p0", id1) + "|" + One("select State from WareHouseOrderTicket where ConvertTicketCode=@p0", qh));
 
             var tooMany = Call(bll.Post_ClientPickUpGoods_Insert(U, P, order, "[{\"ID\":" + id1 + ",\"PickNumber\":6}]"));
             Assert.Equal("fail", (string)tooMany["isok"]);
@@ -86,7 +72,7 @@ namespace Tests
             Assert.Equal("150.00", (string)Call(bll.GetClientCapitalTotalMoney(U, P, "CB01", "XSCB1"))["result"]);
 
             Sql("insert into CouponAnnounce(CustomerCode,CouponName,CouponNumerica,EnoughDiscount) values(@p0,'C满50减5',5,50),(@p0,'C满200减30',30,200)", T);
-            string small = Scalar("select ID from CouponAnnounce where CouponName='C满50减5'"), big = Scalar("select ID from CouponAnnounce where CouponName='C满200减30'");
+            string small = One("select ID from CouponAnnounce where CouponName='C满50减5'"), big = One("select ID from CouponAnnounce where CouponName='C满200减30'");
             Sql(@"insert into CouponReceiveUseInf(CustomerCode,ClientNo,CouponID,CouponName,CouponState,DeadLine,UseTicketCode) values
 (@p0,'CB01',@p1,'C满50减5','有效','2099-01-01',null),(@p0,'CB01',@p2,'C满200减30','有效','2099-01-01',null),(@p0,'CB01',@p1,'C满50减5','有效','2020-01-01',null),(@p0,'CB01',@p1,'C满50减5','已使用','2099-01-01','XSCB1')", T, small, big);
             Assert.Single(Rows(Call(bll.GetCouponReceiveUseList(U, P, "CB01", 80m, ""))));
@@ -95,7 +81,7 @@ namespace Tests
             Sql("insert into WareHouseOrderTicket(CustomerCode,TicketCode,ClientNo,State,TotalDiscountAmount,TotalServiceCharge,TotalMoney,BalanceOffsetMoney,DeductionVolumeMoney) values(@p0,'XSCB1','CB01','未处理',80,0,45,30,5)", T);
             var revoke = Call(bll.Post_CouponTikcketUseRevoke(U, P, "商家", U, "XSCB1"));
             Assert.Equal("【订单修改成功】【余额修改成功】【折扣卷修改成功】", (string)revoke["msg"]);
-            Assert.Equal("80|150.00", Scalar("select CONVERT(int,TotalMoney) from WareHouseOrderTicket where TicketCode='XSCB1'") + "|" + (string)Call(bll.GetClientCapitalTotalMoney(U, P, "CB01", ""))["result"]);
+            Assert.Equal("80|150.00", One("select CONVERT(int,TotalMoney) from WareHouseOrderTicket where TicketCode='XSCB1'") + "|" + (string)Call(bll.GetClientCapitalTotalMoney(U, P, "CB01", ""))["result"]);
             Assert.Equal(3, Rows(Call(bll.GetCouponReceiveUseList(U, P, "CB01", 300m, ""))).Count);
             Sql("update WareHouseOrderTicket set PayState='已支付',BalanceOffsetMoney=30 where TicketCode='XSCB1'");
             Assert.Equal("未进行任何撤回", (string)Call(bll.Post_CouponTikcketUseRevoke(U, P, "商家", U, "XSCB1"))["msg"]);
@@ -173,7 +159,7 @@ values(@p0,'CH1','C西红柿',3,1,'是','CP1','C蔬菜','CHC1','C茄果','1','�
             }
 
             var sign = JObject.Parse((string)Call(wx.GetWxH5SignToPay(U, P, "http://c.test/p"))["result"]);
-            string ticket = Scalar("select JSApiTicket from CompanyWxSettingTable where CustomerCode=@p0", T);
+            string ticket = One("select JSApiTicket from CompanyWxSettingTable where CustomerCode=@p0", T);
             string expected = BitConverter.ToString(SHA1.Create().ComputeHash(Encoding.UTF8.GetBytes("jsapi_ticket=" + ticket + "&noncestr=" + sign["noncestr"] + "&timestamp=" + sign["timestamp"] + "&url=http://c.test/p"))).Replace("-", "");
             Assert.Equal("gzhC|" + expected, (string)sign["appId"] + "|" + (string)sign["signature"]);
             Assert.Equal("接口账号密码有错", (string)Call(wx.GetWxOpenid(U, "x", "code1"))["msg"]);
@@ -193,13 +179,13 @@ values(@p0,'CH1','C西红柿',3,1,'是','CP1','C蔬菜','CHC1','C茄果','1','�
             Assert.Equal("ok", (string)pay["isok"]);
             var info = JObject.Parse((string)pay["result"]);
             string lsh = (string)info["req_seq_id"], date = (string)info["req_date"];
-            Assert.Equal("40.00|20", (string)info["trans_amt"] + "|" + Scalar("select CONVERT(int,BalanceOffsetMoney) from WareHouseOrderTicket where TicketCode='XSCP0001'"));
+            Assert.Equal("40.00|20", (string)info["trans_amt"] + "|" + One("select CONVERT(int,BalanceOffsetMoney) from WareHouseOrderTicket where TicketCode='XSCP0001'"));
 
             Assert.Equal("单据未支付", (string)Call(wx.QueryOrder(U, P, "cp_acc", date, lsh, "XSCP0001"))["result"]);
             Assert.True(BasePaySdk.NetUtils.MarkPaid(lsh));
             Assert.Equal("ok", (string)Call(wx.QueryOrder(U, P, "cp_acc", date, lsh, "XSCP0001"))["isok"]);
-            Assert.Equal("已支付|已使用", Scalar("select PayState from WareHouseOrderTicket where TicketCode='XSCP0001'") + "|" + Scalar("select UseState from CompanyOnlinePayRecord where PayTransaction_id=@p0", lsh));
-            Assert.Equal("40|0|40", Scalar("select CONVERT(nvarchar(10),CONVERT(int,TotalTrueMoney))+'|'+CONVERT(nvarchar(10),CONVERT(int,BalanceMoney)) from DeliverTicketCodeTotalFee where OrderTicket='XSCP0001'") + "|" + Scalar("select CONVERT(int,TrueMoney) from DeliverTicketCodeDetailFee where OrderTicket='XSCP0001'"));
+            Assert.Equal("已支付|已使用", One("select PayState from WareHouseOrderTicket where TicketCode='XSCP0001'") + "|" + One("select UseState from CompanyOnlinePayRecord where PayTransaction_id=@p0", lsh));
+            Assert.Equal("40|0|40", One("select CONVERT(nvarchar(10),CONVERT(int,TotalTrueMoney))+'|'+CONVERT(nvarchar(10),CONVERT(int,BalanceMoney)) from DeliverTicketCodeTotalFee where OrderTicket='XSCP0001'") + "|" + One("select CONVERT(int,TrueMoney) from DeliverTicketCodeDetailFee where OrderTicket='XSCP0001'"));
             Assert.Equal("当前单据已处理，不能支付", (string)Call(wx.GetWxPayInfo(U, P, "cp_acc", "oCP", "XSCP0001", "T_MINIAPP"))["msg"]);
             Assert.Equal("当前支付流水号在系统中不存在", (string)Call(wx.QueryOrder(U, P, "cp_acc", date, "nope", "XSCP0001"))["msg"]);
         }
@@ -214,7 +200,7 @@ values(@p0,'CH1','C西红柿',3,1,'是','CP1','C蔬菜','CHC1','C茄果','1','�
             Assert.Equal("25.00", (string)info["trans_amt"]);
             Assert.True(BasePaySdk.NetUtils.MarkPaid((string)info["req_seq_id"]));
             Assert.Equal("ok", (string)Call(wx.QueryOrder(U, P, "cp_acc2", (string)info["req_date"], (string)info["req_seq_id"], "PSCP0002"))["isok"]);
-            Assert.Equal("30|0|25", Scalar("select CONVERT(nvarchar(10),CONVERT(int,TotalTrueMoney))+'|'+CONVERT(nvarchar(10),CONVERT(int,BalanceMoney)) from DeliverTicketCodeTotalFee where TicketCode='PSCP0002'") + "|" + Scalar("select CONVERT(int,TrueMoney) from DeliverTicketCodeDetailFee where TicketCode='PSCP0002'"));
+            Assert.Equal("30|0|25", One("select CONVERT(nvarchar(10),CONVERT(int,TotalTrueMoney))+'|'+CONVERT(nvarchar(10),CONVERT(int,BalanceMoney)) from DeliverTicketCodeTotalFee where TicketCode='PSCP0002'") + "|" + One("select CONVERT(int,TrueMoney) from DeliverTicketCodeDetailFee where TicketCode='PSCP0002'"));
             Assert.Equal("未找到相关单据信息", (string)Call(wx.GetWxPayInfo(U, P, "cp_acc2", "oCP2", "PSCP0002", "T_MINIAPP"))["msg"]);
         }
 

@@ -6,6 +6,7 @@ using BLL;
 using MySqlDAL;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Tests.Db;
 
 namespace Tests
 {
@@ -17,12 +18,6 @@ namespace Tests
         static MysqlRestTests()
         {
             Sql("insert into Customer(CustomerCode) values(@p0)", T);
-        }
-
-        static void Sql(string sql, params object[] values)
-        {
-            var ps = values.Select((v, i) => new SqlParameter("@p" + i, v ?? DBNull.Value)).ToArray();
-            Assert.True(new MySqlHelper().ExcuteNonQuery(sql, CommandType.Text, ps) > 0, sql);
         }
 
         static object Scalar(string sql, params object[] values)

@@ -1,11 +1,10 @@
 using System;
-using System.Data;
-using System.Data.SqlClient;
 using System.Linq;
 using BLL;
 using MySqlDAL;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Tests.Db;
 
 namespace Tests
 {
@@ -22,19 +21,6 @@ namespace Tests
 values(@p0,'GG1','G白菜',5,1,'是','GP1','G蔬菜','GC1','G叶菜','1','斤','斤','GS1','G菜农'),(@p0,'GG2','G土豆',2,1,'是','GP1','G蔬菜','GC2','G根茎','1','斤','斤','GS1','G菜农'),
 (@p0,'GG3','G苹果',10,1,'是','GP2','G水果','GC3','G果','1','斤','斤','','')", T);
         }
-
-        static void Sql(string sql, params object[] values)
-        {
-            var ps = values.Select((v, i) => new SqlParameter("@p" + i, v ?? DBNull.Value)).ToArray();
-            Assert.True(new MySqlHelper().ExcuteNonQuery(sql, CommandType.Text, ps) > 0, sql);
-        }
-
-        static string One(string sql, params object[] values) =>
-            new MySqlHelper().ExecuteScalar(sql, CommandType.Text, values.Select((v, i) => new SqlParameter("@p" + i, v)).ToArray());
-
-        static JObject Call(string json) => JObject.Parse(json);
-
-        static JArray Rows(JObject r) => JArray.Parse((string)r["result"]);
 
         /// <summary>A delivery note of today for a client in an area, with lines (goods code, quantity, price).</summary>
         static void OutTicket(string code, string client, string area, params (string goods, int qty, decimal price)[] lines)

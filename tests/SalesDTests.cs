@@ -1,11 +1,10 @@
 using System;
-using System.Data;
-using System.Data.SqlClient;
 using System.Linq;
 using BLL;
 using MySqlDAL;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Tests.Db;
 
 namespace Tests
 {
@@ -18,16 +17,6 @@ namespace Tests
         {
             Sql("insert into Customer(CustomerCode) values(@p0)", T);
         }
-
-        static void Sql(string sql, params object[] values)
-        {
-            var ps = values.Select((v, i) => new SqlParameter("@p" + i, v ?? DBNull.Value)).ToArray();
-            Assert.True(new MySqlHelper().ExcuteNonQuery(sql, CommandType.Text, ps) > 0, sql);
-        }
-
-        static JObject Call(string json) => JObject.Parse(json);
-
-        static JArray Rows(JObject r) => JArray.Parse((string)r["result"]);
 
         [Fact]
         public void TenantConfig_AnswersTheTenantItsAreasAndChannels()

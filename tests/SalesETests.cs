@@ -1,11 +1,10 @@
 using System;
-using System.Data;
-using System.Data.SqlClient;
 using System.Linq;
 using BLL;
 using MySqlDAL;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Tests.Db;
 
 namespace Tests
 {
@@ -20,22 +19,6 @@ namespace Tests
             Sql("insert into SysUser(CustomerCode,UserName,TrueName,IsLocked,Password) values(@p0,'Exs1','E销售一',0,'pw'),(@p0,'Exs2','E销售二',1,'pw')", T);
             Sql("insert into WorkerAreaInf(CustomerCode,woId,Area) values(@p0,'Exs1','E东区')", T);
         }
-
-        static void Sql(string sql, params object[] values)
-        {
-            var ps = values.Select((v, i) => new SqlParameter("@p" + i, v ?? DBNull.Value)).ToArray();
-            Assert.True(new MySqlHelper().ExcuteNonQuery(sql, CommandType.Text, ps) > 0, sql);
-        }
-
-        static string One(string sql, params object[] values)
-        {
-            var ps = values.Select((v, i) => new SqlParameter("@p" + i, v ?? DBNull.Value)).ToArray();
-            return DataHelper.ToStringNew(new MySqlHelper().GetDataTable(sql, CommandType.Text, ps).Rows[0][0]);
-        }
-
-        static JObject Call(string json) => JObject.Parse(json);
-
-        static JArray Rows(JObject r) => JArray.Parse((string)r["result"]);
 
         [Fact]
         public void Login_ChecksPasswordAndLockAndBindsTheOpenid()

@@ -1,11 +1,10 @@
 using System;
-using System.Data;
-using System.Data.SqlClient;
 using System.Linq;
 using BLL;
 using MySqlDAL;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Tests.Db;
 
 namespace Tests
 {
@@ -20,22 +19,6 @@ namespace Tests
             Sql("insert into Customer(CustomerCode) values(@p0)", T);
             Sql("insert into SysUser(CustomerCode,UserName,TrueName) values(@p0,'wF','F仓管')", T);
             Sql("insert into Goods(CustomerCode,GoodsCode,GoodsName,CagegoryID,CategoryName,ParentCagegoryID,ParentCagegoryName,DictCode,DictContent,IsEnable) values(@p0,'FG1','F白菜','FC1','F叶菜','FP1','F蔬菜','1','斤','是'),(@p0,'FG2','F土豆','FC2','F根茎','FP1','F蔬菜','1','斤','是')", T);
-        }
-
-        static void Sql(string sql, params object[] values)
-        {
-            var ps = values.Select((v, i) => new SqlParameter("@p" + i, v ?? DBNull.Value)).ToArray();
-            Assert.True(new MySqlHelper().ExcuteNonQuery(sql, CommandType.Text, ps) > 0, sql);
-        }
-
-        static JObject Call(string json) => JObject.Parse(json);
-
-        static JArray Rows(JObject r) => JArray.Parse((string)r["result"]);
-
-        static string One(string sql, params object[] values)
-        {
-            var ps = values.Select((v, i) => new SqlParameter("@p" + i, v ?? DBNull.Value)).ToArray();
-            return new MySqlHelper().ExecuteScalar(sql, CommandType.Text, ps);
         }
 
         static string Line(string code, string name, int qty, string production) =>

@@ -1,11 +1,9 @@
-using System.Data;
-using System.Linq;
-using System.Data.SqlClient;
 using System.IO;
+using System.Linq;
 using System.Web;
-using MySqlDAL;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Tests.Db;
 
 namespace Tests
 {
@@ -23,11 +21,11 @@ namespace Tests
         [Fact]
         public void Entry_BindsFieldsByNameAndAnswersTheMethodsJson()
         {
-            new MySqlHelper().ExcuteNonQuery("insert into Customer(CustomerCode) values('TW');insert into ParentGoodsCategory(CustomerCode,ParentCagegoryID,ParentCagegoryName,IsEnable,FirstSort) values('TW','W2','水果','是',2),('TW','W1','蔬菜','是',1),('TW','W3','停用','否',3)", CommandType.Text, new SqlParameter[0]);
-            var ok = JObject.Parse(Request("GoodBLL/GetParentGoodsCategoryList", "username=TW&password=%3Cinterface-password%3E&userid=u"));
+            Sql("insert into Customer(CustomerCode) values('TW');insert into ParentGoodsCategory(CustomerCode,ParentCagegoryID,ParentCagegoryName,IsEnable,FirstSort) values('TW','W2','水果','是',2),('TW','W1','蔬菜','是',1),('TW','W3','停用','否',3)");
+            var ok = Call(Request("GoodBLL/GetParentGoodsCategoryList", "username=TW&password=%3Cinterface-password%3E&userid=u"));
             Assert.Equal("ok", (string)ok["isok"]);
             Assert.Equal(new[] { "蔬菜", "水果" }, JArray.Parse((string)ok["result"]).Select(x => (string)x["ParentCagegoryName"]));
-            Assert.Equal("接口账号密码有错", (string)JObject.Parse(Request("GoodBLL/GetParentGoodsCategoryList", "username=TW&password=x"))["msg"]);
+            Assert.Equal("接口账号密码有错", (string)Call(Request("GoodBLL/GetParentGoodsCategoryList", "username=TW&password=x"))["msg"]);
             Assert.Equal("404", Request("GoodBLL/NoSuchMethod", ""));
             Assert.Equal("404", Request("DataHelper/ToInt", ""));
         }

@@ -1871,8 +1871,8 @@ GO
 create view ClientAccountInventoryView as
 select d.ID, h.CustomerCode, h.ClientNo, d.GoodsCode, d.GoodsName, d.CagegoryID, d.CategoryName, d.ParentCagegoryID, d.ParentCagegoryName,
     d.SpecificationID, d.DictContent, d.LotNumber, d.SalePrice, d.DiscountPrice,
-    d.Quantity - ISNULL((select sum(c.Quantity) from ClientAccountCarryTicketDetail as c inner join ClientAccountCarryTicket as t on c.SysTicketCode=t.SysTicketCode
-        where c.StockDetailID=d.ID and ISNULL(t.TicState,'')<>'已作废'), 0) as Inventory
+    CONVERT(decimal(18,2), d.Quantity - ISNULL((select sum(c.Quantity) from ClientAccountCarryTicketDetail as c inner join ClientAccountCarryTicket as t on c.SysTicketCode=t.SysTicketCode
+        where c.StockDetailID=d.ID and ISNULL(t.TicState,'')<>'已作废'), 0)) as Inventory
 from ClientAccountStockTicketDetail as d
 inner join ClientAccountStockTicket as h on d.SysTicketCode=h.SysTicketCode
 where ISNULL(h.TicState,'')<>'已作废'
