@@ -225,13 +225,12 @@ where a.CustomerCode=@CustomerCode AND a.AccountNo=@AccountNo and b.IsEnable='�
         /// <returns></returns>
         public DataTable GetCommonGoodsByClientNo(string CategoryName, string ClientNo)
         {
-            // The customer code is used in the SQL but never added to sp, so the command has no
-            // @CustomerCode parameter unless SqlHelper supplies one.
             var sql = @" select  ''KeyWord,''Rank, a.CagegoryID,a.CategoryName,a.GoodsCode,a.GoodsName,DictCode,DictContent,CONVERT(FLOAT,SaleNewPrice) SaleNewPrice,ProportionValue,b.PictureUrl,a.Note from ClientComGoodsView 
  as a left join GoodsPictureInfSingleView_yas as b on a.CustomerCode=b.CustomerCode and a.GoodsCode=b.GoodsCode
 where ClientNo = @ClientNo and a.IsEnable = '是' and gyEnable='是' and a.CustomerCode=@CustomerCode";
             var sp = new Dictionary<string, string>();
             sp.Add("ClientNo", ClientNo);
+            sp.Add("CustomerCode", _CustomerCode);
             // Only exactly "" skips the category filter; a null CategoryName still adds the clause
             // and passes a null value.
             if (CategoryName != "")
