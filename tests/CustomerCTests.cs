@@ -50,6 +50,7 @@ namespace Tests
             Assert.Equal("0", One("select CONVERT(int,Inventory) from ClientAccountInventoryView where ID=@p0", id2));
             Assert.Equal(new[] { "CG1" }, Rows(Call(bll.Get_ClientStockGoodsList(U, P, "{\"ClientNo\":\"CK01\"}"))).Select(x => (string)x["GoodsCode"]));
             Assert.Contains(qh, Rows(Call(bll.Get_ClientStockOrderList(U, P, "QH", "CK01", "0", "10"))).Select(x => (string)x["SysTicketCode"]));
+            Assert.Equal("无数据", (string)Call(bll.Get_ClientStockOrderList(U, P, "QH", "CK02", "0", "10"))["msg"]);
             Assert.Equal("ok", (string)Call(bll.Post_ClientStockGoodsList_StateUpdate(U, P, "{\"TicketState\":\"已作废\",\"SysTicketCode\":\"" + qh + "\",\"InOrOut\":\"QH\",\"OpUserID\":\"userC\"}"))["isok"]);
             Assert.Equal("5|已作废", One("select CONVERT(int,Inventory) from ClientAccountInventoryView where ID=@p0", id1) + "|" + One("select State from WareHouseOrderTicket where ConvertTicketCode=@p0", qh));
 

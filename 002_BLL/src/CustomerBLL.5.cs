@@ -470,6 +470,8 @@ namespace BLL
                 List<MoreQueryCondition> lstQuery = new List<MoreQueryCondition>();
                 string TableName = "ClientAccountStockTicket";
                 if (InOrOut == "QH") TableName = "ClientAccountCarryTicket";
+                lstQuery.Add(new MoreQueryCondition() { ColumnName = "CustomerCode", Value = _CustomerCode });
+                lstQuery.Add(new MoreQueryCondition() { ColumnName = "ClientNo", Value = ClinetNo });
                 lstQuery.Add(new MoreQueryCondition() { Type = MoreQueryEnum.order.ToString(), ColumnName = "AddDate", Value = MoreQueryEnum.asc.ToString() });
                 lstQuery.Add(new MoreQueryCondition() { Type = MoreQueryEnum.Page.ToString(), ColumnWhereType = MoreQueryEnum.SkipSize.ToString(), Value = SkipSize });
                 lstQuery.Add(new MoreQueryCondition() { Type = MoreQueryEnum.Page.ToString(), ColumnWhereType = MoreQueryEnum.PageSize.ToString(), Value = PageSize });
