@@ -26,6 +26,8 @@ namespace Tests
             Assert.Equal("ok", (string)ok["isok"]);
             Assert.Equal(new[] { "蔬菜", "水果" }, JArray.Parse((string)ok["result"]).Select(x => (string)x["ParentCagegoryName"]));
             Assert.Equal("接口账号密码有错", (string)Call(Request("GoodBLL/GetParentGoodsCategoryList", "username=TW&password=x"))["msg"]);
+            Assert.Equal("ok", (string)Call(Request("GoodBLL/PostParentGoodsCategorySort", "username=TW&password=%3Cinterface-password%3E&UserName=staff&PostJson=[{'ParentCagegoryID':'W2','Sort':1,'MenuType':1}]"))["isok"]);
+            Assert.Equal("staff", One("select Creator from ParentGoodsCategoryCustomSort where CustomerCode='TW'"));
             Assert.Equal("404", Request("GoodBLL/NoSuchMethod", ""));
             Assert.Equal("404", Request("DataHelper/ToInt", ""));
         }

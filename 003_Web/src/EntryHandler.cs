@@ -29,14 +29,14 @@ namespace Web
             Type service = parts.Length == 2 && Services.Contains(parts[0]) ? Type.GetType("BLL." + parts[0] + ", BLL") : null;
             MethodInfo method = service == null ? null : service.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)
                 .Where(m => m.Name == parts[1] && m.ReturnType == typeof(string))
-                .OrderByDescending(m => m.GetParameters().Count(p => Field(context, p.Name) != null))
+                .OrderByDescending(m => m.GetParameters().Count(p => Field(context, p) != null))
                 .FirstOrDefault();
             if (method == null)
             {
                 context.Response.StatusCode = 404;
                 return;
             }
-            object[] args = method.GetParameters().Select(p => Bind(p, Field(context, p.Name))).ToArray();
+            object[] args = method.GetParameters().Select(p => Bind(p, Field(context, p))).ToArray();
             context.Response.ContentType = "application/json; charset=utf-8";
             context.Response.Write((string)method.Invoke(Activator.CreateInstance(service), args));
         }
@@ -52,9 +52,14 @@ namespace Web
                 DataHelper.ToStringNew(data.GetValue("req_date")), priv["lsh"], priv["TicketCode"], "通知");
         }
 
-        private static string Field(HttpContext context, string name)
+        /// <summary>
+        /// 表单或查询字段；字段名不分大小写，同名的参数（如 username 与 UserName）按参数顺序依次取值
+        /// </summary>
+        private static string Field(HttpContext context, ParameterInfo p)
         {
-            return context.Request.Unvalidated.Form[name] ?? context.Request.Unvalidated.QueryString[name];
+            int index = p.Member is MethodBase m ? m.GetParameters().Take(p.Position).Count(x => string.Equals(x.Name, p.Name, StringComparison.OrdinalIgnoreCase)) : 0;
+            string[] values = context.Request.Unvalidated.Form.GetValues(p.Name) ?? context.Request.Unvalidated.QueryString.GetValues(p.Name);
+            return values != null && index < values.Length ? values[index] : null;
         }
 
         private static object Bind(ParameterInfo p, string value)
