@@ -554,16 +554,7 @@ where a.CustomerCode=@CustomerCode";
                 sql += " and a.GrantType=@GrantType";
                 param.Add(new SqlParameter("@GrantType", Type));
             }
-            if (!string.IsNullOrEmpty(BeginDate))
-            {
-                sql += " and a.ReceiveTime>=@BeginDate";
-                param.Add(new SqlParameter("@BeginDate", DataHelper.ToDateTime(BeginDate).Date));
-            }
-            if (!string.IsNullOrEmpty(EndDate))
-            {
-                sql += " and a.ReceiveTime<@EndDate";
-                param.Add(new SqlParameter("@EndDate", DataHelper.ToDateTime(EndDate).Date.AddDays(1)));
-            }
+            DateRange(ref sql, param, "a.ReceiveTime", BeginDate, EndDate);
             if (!string.IsNullOrEmpty(area) && area != "全部")
             {
                 sql += " and b.ClientArea=@ClientArea";
@@ -700,16 +691,7 @@ where CustomerCode=@CustomerCode";
                 sql += " and " + column + "=@" + column;
                 param.Add(new SqlParameter("@" + column, value));
             }
-            if (!string.IsNullOrEmpty(BeginDate))
-            {
-                sql += " and AddDate>=@BeginDate";
-                param.Add(new SqlParameter("@BeginDate", DataHelper.ToDateTime(BeginDate).Date));
-            }
-            if (!string.IsNullOrEmpty(EndDate))
-            {
-                sql += " and AddDate<@EndDate";
-                param.Add(new SqlParameter("@EndDate", DataHelper.ToDateTime(EndDate).Date.AddDays(1)));
-            }
+            DateRange(ref sql, param, "AddDate", BeginDate, EndDate);
         }
 
         /// <summary>
