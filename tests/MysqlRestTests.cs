@@ -274,5 +274,31 @@ values(@p0,'HXS-O2',getdate(),'HKO','未处理','待支付',@p1,12)", T, DateTim
             Assert.Equal(12m, (decimal)m["WzfMoney"]);
             Assert.Equal("已作废", (string)Scalar("select State from WareHouseOrderTicket where TicketCode='HXS-O2'"));
         }
+
+        [Fact]
+        public void PickupSplit_SuppliersFillTheDaysLinesInNameOrder_AndTheWarehouseTheRest()
+        {
+            var bll = new MysqlBLL();
+            Sql("insert into WarehouseInTicket(TicketCode,AddDate,TicketType,CustomerCode) values('HCG-V1',getdate(),'采购',@p0)", T);
+            Sql(@"insert into WarehouseInTicketDetail(TicketCode,SupplierName,GoodsCode,GoodsName,DictContent,Quantity,TrueQuantity,PrivateWarehouseFlag,ConfirmPerson,ConfirmTime)
+values('HCG-V1','H供应B','HV1','H冬瓜','斤',3,2,'及时采购','H收货员',getdate()),('HCG-V1','H供应A','HV1','H冬瓜','斤',10,null,'及时采购',null,null)");
+            Sql("insert into DeliveryLineBase(LineName,CustomerCode) values('HV线A',@p0),('HV线B',@p0)", T);
+            foreach (var c in new[] { new[] { "HVK1", "HV线A", "HPS-V1", "6" }, new[] { "HVK2", "HV线B", "HPS-V2", "8" } })
+            {
+                Sql("insert into ClientInfo(ClientNo,CustomerCode,DeliveryLineBaseID) values(@p0,@p1,(select ID from DeliveryLineBase where LineName=@p2))", c[0], T, c[1]);
+                Sql("insert into WarehouseOutTicket(CustomerCode,TicketCode,AddDate,ClientNo) values(@p0,@p1,getdate(),@p2)", T, c[2], c[0]);
+                Sql("insert into WarehouseOutTicketDetail(TicketCode,GoodsCode,GoodsName,Quantity) values(@p0,'HV1','H冬瓜',@p1)", c[2], decimal.Parse(c[3]));
+            }
+            var groups = Rows(bll.GetDeliveryLineSupplierV3(U, P, "h1"));
+            Func<string, JToken> item = name => groups.Single(g => (string)g["SupplierName"] == name)["GoodsList"].Single(x => (string)x["GoodsName"] == "H冬瓜");
+            Func<JToken, string> lines = x => string.Join(",", x["Lines"].Select(l => (string)l["LineName"] + ":" + (decimal)l["DeliveredAmount"]));
+            // A, first by name, fills line A (6) and then 4 of line B's 8; B's 3 ordered go to line B, the warehouse gives the last 1.
+            Assert.Equal((10, 10, "HV线A:6,HV线B:4"), ((int)item("H供应A")["Quantity"], (int)item("H供应A")["TruesQuantity"], lines(item("H供应A"))));
+            Assert.Equal((3, 2, "HV线B:3"), ((int)item("H供应B")["Quantity"], (int)item("H供应B")["TruesQuantity"], lines(item("H供应B"))));
+            Assert.StartsWith("H收货员(", (string)item("H供应B")["ConfirmInfo"]);
+            Assert.Equal("HV线B:1", lines(item("仓库")));
+            Assert.Equal("接口账号密码有错", (string)JObject.Parse(bll.GetDeliveryLineSupplierV3(U, "x", "h1"))["msg"]);
+        }
+
     }
 }

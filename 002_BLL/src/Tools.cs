@@ -36,7 +36,26 @@ namespace BLL
         /// <summary>
         /// 按列名（不分大小写）给属性赋值，类型按属性转换
         /// </summary>
-        public static List<T> DataTableToListModel<T>(DataTable dt) => JsonToModel2<T>(DataTableToJsonWithJsonNet_new(dt));
+        public static List<T> DataTableToListModel<T>(DataTable dt)
+        {
+            // 子类用 new 隐藏的同名属性排在前面，取子类的
+            var props = dt.Columns.Cast<DataColumn>()
+                .Select(dc => new { dc, p = typeof(T).GetProperties().FirstOrDefault(x => x.CanWrite && string.Equals(x.Name, dc.ColumnName, StringComparison.OrdinalIgnoreCase)) })
+                .Where(x => x.p != null).ToList();
+            List<T> list = new List<T>();
+            foreach (DataRow dr in dt.Rows)
+            {
+                T model = Activator.CreateInstance<T>();
+                foreach (var x in props.Where(x => dr[x.dc] != DBNull.Value))
+                {
+                    Type type = Nullable.GetUnderlyingType(x.p.PropertyType) ?? x.p.PropertyType;
+                    object v = dr[x.dc];
+                    x.p.SetValue(model, type == typeof(string) && v is DateTime d ? d.ToString("yyyy-MM-dd HH:mm:ss") : Convert.ChangeType(v, type, CultureInfo.InvariantCulture));
+                }
+                list.Add(model);
+            }
+            return list;
+        }
 
         public static string DataTableToJsonWithJsonNet_new(DataTable dt) => JsonConvert.SerializeObject(dt, WriteSettings);
 
