@@ -300,5 +300,20 @@ values('HCG-V1','H供应B','HV1','H冬瓜','斤',3,2,'及时采购','H收货员'
             Assert.Equal("接口账号密码有错", (string)JObject.Parse(bll.GetDeliveryLineSupplierV3(U, "x", "h1"))["msg"]);
         }
 
+        [Fact]
+        public void GoodsCopy_CreatesTheSpecTheOtherCompanyLacks_AndTheCopiedGoodsCarryItsId()
+        {
+            var bll = new MysqlBLL();
+            Sql(@"insert into Goods(CustomerCode,GoodsCode,GoodsName,ParentCagegoryName,CategoryName,DictCode,DictContent,SaleNewPrice,ProportionValue,IsEnable)
+values(@p0,'HCP1','H南瓜','H蔬菜','H瓜类','1','H箱',8,1,'是'),(@p0,'HCP2','H丝瓜','H蔬菜','H瓜类','1','H箱',6,1,'是')", T);
+            Sql("insert into AreaInf(CustomerCode,Area,IsEnable) values('THC','HC东区','是')");
+            Sql("insert into SysDict(DictCode,CustomerCode,DictContent) values('sp','THC','H斤')");
+            var r = Ok(bll.Post_GoodsCopayToOtherCompany(U, P, T, "THC|THX", "HCP1,HCP2", "h1"));
+            Assert.Equal("新建规格:1条；新建一级类:1条；新建二级类:1条；新建货物:2条；新建区域货物:2条；", (string)r["result"]);
+            Assert.Contains("THX", (string)r["msg"]);
+            string specId = Db.One("select DictID from SysDict where CustomerCode='THC' and DictContent='H箱'");
+            Assert.NotEqual(Db.One("select DictID from SysDict where CustomerCode='THC' and DictContent='H斤'"), specId);
+            Assert.Equal("2", Db.One("select count(*) from Goods where CustomerCode='THC' and GoodsName in ('H南瓜','H丝瓜') and DictCode=@p0", specId));
+        }
     }
 }

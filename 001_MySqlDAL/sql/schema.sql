@@ -370,7 +370,7 @@ create table ClientUnboundRecord (
     ClientNo nvarchar(200) null,
     ClientName nvarchar(200) null,
     ResponsiblePersonName nvarchar(200) null,
-    LastPutOrderTime datetime null,
+    LastPutOrderTime nvarchar(200) null,
     LastPutOrderDay int null,
     AddTime datetime null
 )
@@ -1234,7 +1234,7 @@ create table SysDict (
     DictCode nvarchar(200) null,
     CustomerCode nvarchar(200) null,
     DictContent nvarchar(200) null,
-    DictID int null,
+    DictID int identity(1,1) primary key,
     Note nvarchar(max) null,
     AddModifyTime datetime null,
     AddUserName nvarchar(200) null
