@@ -90,6 +90,15 @@ values(@p0,@p1,@p2,'TA客户','TA东区',@p3,@p4,'未处理',@p5,@p6,@p7,1,10)",
         }
 
         [Fact]
+        public void PushRecipients_ListTheClientsMainAccountFirst()
+        {
+            Account("TAP2" + R, "TAKP" + R, "子", openid: "oTAP2");
+            Account("TAP1" + R, "TAKP" + R, "主", openid: "oTAP1");
+            var rows = Rows(Call(new CustomerBLL().GetWxOpneidByClientNoToPushMsg(U, P, "TAKP" + R)));
+            Assert.Equal(new[] { "oTAP1", "oTAP2" }, rows.Select(x => (string)x["Openid"]));
+        }
+
+        [Fact]
         public void OrderLookup_ReadingAnExpiredUnpaidOrderVoidsIt()
         {
             Order("XSTA0003" + R, "TAGK00002" + R, "ta_m" + R, DateTime.Now.AddMinutes(-1));

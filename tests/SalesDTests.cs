@@ -138,6 +138,19 @@ values(@p0,'销售发放','是','D满减券','满金额减','时间段','2020-01
         }
 
         [Fact]
+        public void CommonGoodsTab_ListsTheClientsFavouritesForTheSalesRep()
+        {
+            Sql(@"insert into Goods(CustomerCode,GoodsCode,GoodsName,SaleNewPrice,ProportionValue,IsEnable,CagegoryID,CategoryName,DictCode,DictContent)
+values(@p0,'DGC1','D冬瓜',2.50,1,'是','DC7','D瓜类','1','斤'),(@p0,'DGC2','D南瓜',3.00,2,'是','DC7','D瓜类','1','斤'),(@p0,'DGC3','D丝瓜',4.00,1,'是','DC7','D瓜类','1','斤')", T);
+            Sql("insert into ClientAccountInfo(CustomerCode,AccountNo,ClientNo,MajorSub) values(@p0,'DAC1','DKC1','主'),(@p0,'DAC2','DKC1','子'),(@p0,'DAC3','DKC2','主')", T);
+            Sql("insert into ClientCommonGoods(CustomerCode,AccountNo,GoodsCode) values(@p0,'DAC1','DGC1'),(@p0,'DAC1','DGC2'),(@p0,'DAC3','DGC3')", T);
+            var goods = Rows(Call(new MysqlBLL().Get_GoodsDetail_list_xcx(U, P, "常用货物", "", "xsD", "D东区", "DKC1")));
+            Assert.Equal(new[] { "DGC1", "DGC2" }, goods.Select(x => (string)x["GoodsCode"]).OrderBy(x => x));
+            var g = goods.Single(x => (string)x["GoodsCode"] == "DGC2");
+            Assert.Equal(("D东区_DGC2_1_3.00", 3m, 2, "0", "0"), ((string)g["SignID"], (decimal)g["SalePrice"], (int)g["ProportionValue"], (string)g["keyWord"], (string)g["sortName"]));
+        }
+
+        [Fact]
         public void ProxyOrder_SavesHeaderDetailsFeeAndFavourites_ThenListsAndCancels()
         {
             Sql("insert into ClientStore(CustomerCode,ClientNo,StoreNo,StoreName,Area,Address) values(@p0,'DK5','DK5S001','D五号店','D中区','D路5号')", T);

@@ -113,7 +113,7 @@ where a.AccountNo=@AccountNo and a.CustomerCode=@CustomerCode";
         {
             string sql = @"select a.AccountNo,b.ClientName,ISNULL(a.Openid,'') Openid,ISNULL(a.XcxOpenid,'') XcxOpenid from ClientAccountInfo as a
 left join ClientInfo as b on a.ClientNo=b.ClientNo and a.CustomerCode=b.CustomerCode
-where a.ClientNo=@ClientNo and a.CustomerCode=@CustomerCode order by a.MajorSub desc";
+where a.ClientNo=@ClientNo and a.CustomerCode=@CustomerCode order by a.MajorSub";
             SqlParameter[] param = {
                 new SqlParameter("@ClientNo", ClientNo ?? ""),
                 new SqlParameter("@CustomerCode", _CustomerCode ?? "")
@@ -197,7 +197,7 @@ order by CategoryName asc,DictContent asc,SaleNewPrice asc ";
         /// </summary>
         public DataTable Get_Goods_list_common_By_ParentCagegoryName_ClientNo(string CategoryName, string clientNo)
         {
-            string sql = @"select a.CagegoryID,a.CategoryName,a.GoodsCode,a.GoodsName,DictCode,DictContent,CONVERT(FLOAT,SaleNewPrice) SaleNewPrice,ProportionValue,b.PictureUrl,a.Note from ClientComGoodsView as a
+            string sql = @"select ''KeyWord,''Rank,a.CagegoryID,a.CategoryName,a.GoodsCode,a.GoodsName,DictCode,DictContent,CONVERT(FLOAT,SaleNewPrice) SaleNewPrice,ProportionValue,b.PictureUrl,a.Note from ClientComGoodsView as a
 left join GoodsPictureInfSingleView_yas as b on a.CustomerCode=b.CustomerCode and a.GoodsCode=b.GoodsCode
 where a.ClientNo=@ClientNo and a.IsEnable='是' and a.gyEnable='是' and a.CustomerCode=@CustomerCode";
             Dictionary<string, string> sp = new Dictionary<string, string>();
