@@ -280,8 +280,8 @@ values(@p0,'HXS-O2',getdate(),'HKO','未处理','待支付',@p1,12)", T, DateTim
         {
             var bll = new MysqlBLL();
             Sql("insert into WarehouseInTicket(TicketCode,AddDate,TicketType,CustomerCode) values('HCG-V1',getdate(),'采购',@p0)", T);
-            Sql(@"insert into WarehouseInTicketDetail(TicketCode,SupplierName,GoodsCode,GoodsName,DictContent,Quantity,TrueQuantity,PrivateWarehouseFlag,ConfirmPerson,ConfirmTime)
-values('HCG-V1','H供应B','HV1','H冬瓜','斤',3,2,'及时采购','H收货员',getdate()),('HCG-V1','H供应A','HV1','H冬瓜','斤',10,null,'及时采购',null,null)");
+            Sql(@"insert into WarehouseInTicketDetail(TicketCode,SupplierName,GoodsCode,GoodsName,DictContent,Quantity,TrueQuantity,PrivateWarehouseFlag,ConfirmPerson,ConfirmTime,GoodsAdress)
+values('HCG-V1','H供应B','HV1','H冬瓜','斤',3,2,'及时采购','H收货员',getdate(),'H北门'),('HCG-V1','H供应A','HV1','H冬瓜','斤',10,null,'及时采购',null,null,'H南门')");
             Sql("insert into DeliveryLineBase(LineName,CustomerCode) values('HV线A',@p0),('HV线B',@p0)", T);
             foreach (var c in new[] { new[] { "HVK1", "HV线A", "HPS-V1", "6" }, new[] { "HVK2", "HV线B", "HPS-V2", "8" } })
             {
@@ -296,6 +296,7 @@ values('HCG-V1','H供应B','HV1','H冬瓜','斤',3,2,'及时采购','H收货员'
             Assert.Equal((10, 10, "HV线A:6,HV线B:4"), ((int)item("H供应A")["Quantity"], (int)item("H供应A")["TruesQuantity"], lines(item("H供应A"))));
             Assert.Equal((3, 2, "HV线B:3"), ((int)item("H供应B")["Quantity"], (int)item("H供应B")["TruesQuantity"], lines(item("H供应B"))));
             Assert.StartsWith("H收货员(", (string)item("H供应B")["ConfirmInfo"]);
+            Assert.Equal(("H南门", "H北门"), ((string)item("H供应A")["GoodsAddress"], (string)item("H供应B")["GoodsAddress"]));
             Assert.Equal("HV线B:1", lines(item("仓库")));
             Assert.Equal("接口账号密码有错", (string)JObject.Parse(bll.GetDeliveryLineSupplierV3(U, "x", "h1"))["msg"]);
         }
@@ -306,14 +307,16 @@ values('HCG-V1','H供应B','HV1','H冬瓜','斤',3,2,'及时采购','H收货员'
             var bll = new MysqlBLL();
             Sql(@"insert into Goods(CustomerCode,GoodsCode,GoodsName,ParentCagegoryName,CategoryName,DictCode,DictContent,SaleNewPrice,ProportionValue,IsEnable)
 values(@p0,'HCP1','H南瓜','H蔬菜','H瓜类','1','H箱',8,1,'是'),(@p0,'HCP2','H丝瓜','H蔬菜','H瓜类','1','H箱',6,1,'是')", T);
+            Sql("insert into GoodsPictureInf(CustomerCode,GoodsCode,GoodsName,IsEnable,PictureNum,PictureUrl) values(@p0,'HCP1','H南瓜','启用',1,'p1.jpg'),(@p0,'HCP2','H丝瓜','启用',1,'p2.jpg')", T);
             Sql("insert into AreaInf(CustomerCode,Area,IsEnable) values('THC','HC东区','是')");
             Sql("insert into SysDict(DictCode,CustomerCode,DictContent) values('sp','THC','H斤')");
             var r = Ok(bll.Post_GoodsCopayToOtherCompany(U, P, T, "THC|THX", "HCP1,HCP2", "h1"));
-            Assert.Equal("新建规格:1条；新建一级类:1条；新建二级类:1条；新建货物:2条；新建区域货物:2条；", (string)r["result"]);
+            Assert.Equal("新建规格:1条；新建一级类:1条；新建二级类:1条；新建货物:2条；新建区域货物:2条；新建货物图片:2条；", (string)r["result"]);
             Assert.Contains("THX", (string)r["msg"]);
             string specId = Db.One("select DictID from SysDict where CustomerCode='THC' and DictContent='H箱'");
             Assert.NotEqual(Db.One("select DictID from SysDict where CustomerCode='THC' and DictContent='H斤'"), specId);
             Assert.Equal("2", Db.One("select count(*) from Goods where CustomerCode='THC' and GoodsName in ('H南瓜','H丝瓜') and DictCode=@p0", specId));
+            Assert.Equal("2", Db.One("select count(distinct p.PictureUrl) from GoodsPictureInf p join Goods g on g.CustomerCode='THC' and g.GoodsCode=p.GoodsCode and g.GoodsName=p.GoodsName where p.CustomerCode='THC'"));
         }
     }
 }

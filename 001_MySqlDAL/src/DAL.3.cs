@@ -250,9 +250,7 @@ and c.ChangeType is not null";
             {
                 new SqlParameter("OldCustoerCode",OldCustoerCode),
             };
-            // GoodsList is wrapped in quotes here, so callers pass it without its outer quotes.
-            // For example, A','B becomes 'A','B', which splits into A and B.
-            string strSql = @"  select *  from GoodsPictureInf where CustomerCode=@OldCustoerCode and IsEnable='启用' and GoodsCode in(" + ToInParameterList("'" + GoodsList + "'", SP) + ")";
+            string strSql = @"  select *  from GoodsPictureInf where CustomerCode=@OldCustoerCode and IsEnable='启用' and GoodsCode in(" + ToInParameterList(GoodsList, SP) + ")";
             return SqlHelper.GetDataTable(strSql, CommandType.Text, SP.ToArray());
         }
         /// <summary>

@@ -82,7 +82,7 @@ where a.UseState = '已使用' and a.CustomerCode =@CustomerCode and a.TicketCod
         {
             var now = DateTime.Now.Date;
             var sql = @"select  b.ID,b.SupplierName,b.GoodsCode,b.GoodsName,b.DictContent,CONVERT(float,b.Quantity) as Quantity,
-CONVERT(float,ISNULL(b.TrueQuantity,b.Quantity)) as TruesQuantity,b.GoodsAdress,isnull(b.ConfirmPerson,'') as ConfirmPerson,b.ConfirmTime   from WarehouseInTicket as a  left join 
+CONVERT(float,ISNULL(b.TrueQuantity,b.Quantity)) as TruesQuantity,b.GoodsAdress as GoodsAddress,isnull(b.ConfirmPerson,'') as ConfirmPerson,b.ConfirmTime   from WarehouseInTicket as a  left join 
 WarehouseInTicketDetail as b on a.TicketCode=b.TicketCode
 where a.AddDate>=@AddDate and a.TicketType='采购' and b.PrivateWarehouseFlag=@CgType  and a.CustomerCode=@CustomerCode
 order by SupplierName asc,b.GoodsName asc";
