@@ -644,7 +644,6 @@ create table Goods (
     ParentCagegoryName nvarchar(200) null,
     PurchseLockPrice nvarchar(200) null,
     CategoryName nvarchar(200) null,
-    CagegoryName nvarchar(200) null,
     AddModifyTime datetime null,
     AddUserName nvarchar(200) null,
     DictContent nvarchar(200) null,

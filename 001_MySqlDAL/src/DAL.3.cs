@@ -922,7 +922,7 @@ where  ";
             }
             if (!string.IsNullOrEmpty(CagegoryName))
             {
-                strSql.Append(" and a.CagegoryName=@CagegoryName");
+                strSql.Append(" and a.CategoryName=@CagegoryName");
                 dic["CagegoryName"] = CagegoryName;
             }
             SqlParameter[] sp = DataHelper.ToSqlParameter(dic);
