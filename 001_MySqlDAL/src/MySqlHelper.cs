@@ -362,21 +362,28 @@ namespace MySqlDAL
         {
             // Table and field names are put straight into the SQL text, so they must come from
             // code and never from user input.
-            this.Cmd = this.GetCommand();
-            Cmd.CommandType = CommandType.Text;
-            Cmd.CommandText = "SELECT max(" + FeildName + ") FROM " + TableName;
-            Object obj = Cmd.ExecuteScalar();
-            // An empty table has a MAX of NULL, so numbering starts at "1"; otherwise the result
-            // is the maximum plus one, e.g. 41 gives "42". A non-integer maximum makes int.Parse
-            // throw.
-            if (Object.Equals(obj, null) || Object.Equals(obj, DBNull.Value))
+            try
             {
-                return "1";
+                this.Cmd = this.GetCommand();
+                Cmd.CommandType = CommandType.Text;
+                Cmd.CommandText = "SELECT max(" + FeildName + ") FROM " + TableName;
+                Object obj = Cmd.ExecuteScalar();
+                // An empty table has a MAX of NULL, so numbering starts at "1"; otherwise the result
+                // is the maximum plus one, e.g. 41 gives "42". A non-integer maximum makes int.Parse
+                // throw.
+                if (Object.Equals(obj, null) || Object.Equals(obj, DBNull.Value))
+                {
+                    return "1";
+                }
+                else
+                {
+                    int result = int.Parse(obj.ToString()) + 1;
+                    return result.ToString()  ?? "";
+                }
             }
-            else
+            finally
             {
-                int result = int.Parse(obj.ToString()) + 1;
-                return result.ToString()  ?? "";
+                this.Close();
             }
         }
         /// <summary>
