@@ -69,9 +69,10 @@ namespace Tests
         }
 
         [Fact]
-        public void SqlFilter_FlagsPunctuationOnly()
+        public void SqlFilter_FlagsPunctuationAndKeywords()
         {
             Assert.True(MysqlTools.SqlFilter("a'b"));
+            Assert.True(MysqlTools.SqlFilter("select name"));
             Assert.True(MysqlTools.SqlFilter("x;drop"));
             Assert.False(MysqlTools.SqlFilter("大米 5kg"));
         }

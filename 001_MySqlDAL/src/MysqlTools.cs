@@ -29,10 +29,10 @@ namespace MySqlDAL
             if (sInput == null || sInput == "")
                 return false;
             string sInput1 = sInput.ToLower();
-            // After Regex.Escape, the whole pattern is matched as one literal string, so the "|"
-            // separators do not act as alternatives.
+            // Each alternative is passed through Regex.Escape on its own, so the "|"
+            // separators still act as alternatives.
             string pattern = @"*|and|exec|insert|select|delete|update|count|master|truncate|declare|char(|mid(|chr(|'";
-            if (Regex.Match(sInput1, Regex.Escape(pattern), RegexOptions.Compiled | RegexOptions.IgnoreCase).Success)
+            if (Regex.Match(sInput1, string.Join("|", Array.ConvertAll(pattern.Split('|'), Regex.Escape)), RegexOptions.Compiled | RegexOptions.IgnoreCase).Success)
             {
                 return true;
             }
