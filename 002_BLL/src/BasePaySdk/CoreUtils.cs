@@ -64,7 +64,7 @@ namespace BasePaySdk
         {
             // Example: {b=2, a=1} gives "a=1&b=2". A null value appends nothing, so it appears as
             // "a=".
-            Dictionary<string, Object> sortParams = dict.OrderBy(p => p.Key).ToDictionary(o => o.Key, o => o.Value);
+            Dictionary<string, Object> sortParams = dict.OrderBy(p => p.Key, StringComparer.Ordinal).ToDictionary(o => o.Key, o => o.Value);
             StringBuilder sBuilder = new StringBuilder("");
             foreach (var param in sortParams)
             {
