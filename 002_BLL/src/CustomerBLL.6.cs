@@ -54,6 +54,8 @@ namespace BLL
                         dr["ImgUrl"] = CDAL.CommonSingleTableSingleColums("GoodsPictureInfSingleView_yas", "PictureUrl", ht2);
                         Hashtable htinven = new Hashtable();
                         htinven["ID"] = dr["ID"];
+                        htinven["ClientNo"] = ClientNo;
+                        htinven["CustomerCode"] = _CustomerCode;
                         string InvStr = CDAL.CommonSingleTableSingleColums("ClientAccountInventoryView", "Inventory", htinven);
                         decimal Inv = InvStr == "" ? 0 : DataHelper.ToDecimal(InvStr);
                         dr["Inventory"] = DataHelper.ToDecimal(dr["Inventory"]) + Inv;
@@ -133,6 +135,11 @@ namespace BLL
                     htsear["SysTicketCode"] = mOrder.SysTicketCode;
                     string[] fs = { "ID", "GoodsName", "Quantity", "DiscountPrice" };
                     DataTable detailTb = CDAL.CommonSingleTableList("ClientAccountCarryTicketDetail", htsear, fs);
+                    if (detailTb.Rows.Count == 0)
+                    {
+                        wrongGoodsInfo.Append("货物【" + cm.ID + "】不在当前单据中；");
+                        continue;
+                    }
 
                     htInven["ID"] = cm.ID;
                     htInven["ClientNo"] = mOrder.ClientNo;
