@@ -299,6 +299,11 @@ namespace BLL
                         rm.isok = "fail";
                         rm.msg = "变更门店失败，当前门店和变更门店相同";
                     }
+                    else if (!IsClientStore(ClientNo, aimStoreNo))
+                    {
+                        rm.isok = "fail";
+                        rm.msg = "当前账号无权限操作";
+                    }
                     else
                     {
                         Hashtable ht2 = new Hashtable();
@@ -347,6 +352,15 @@ namespace BLL
             htwhere["CustomerCode"] = _CustomerCode;
             htwhere["ClientNo"] = ClientNo;
             return CDAL.CommonSingleTableSingleColums("ClientInfo", "ClientName", htwhere);
+        }
+
+        private bool IsClientStore(string ClientNo, string StoreNo)
+        {
+            Hashtable htwhere = new Hashtable();
+            htwhere["CustomerCode"] = _CustomerCode;
+            htwhere["ClientNo"] = ClientNo;
+            htwhere["StoreNo"] = StoreNo;
+            return CDAL.CommonIsExist("ClientStore", htwhere) > 0;
         }
 
         private string GetClientNo(string CustomerCode, string UserID)
@@ -542,7 +556,7 @@ namespace BLL
                         //获取货物列表信息
                         if ((pmmodel.AssemblyType == "货物[列表]" || pmmodel.AssemblyType == "Tab列表") && (pmomodel.GoodsNum > 0))
                         {
-                            pmomodel.GoodsList = GetGoodsDetailsList(AccountNo, pmomodel.ConSystemType, drtemp["ControlID"].ToString(), 0, pmomodel.GoodsNum, "");
+                            pmomodel.GoodsList = GetGoodsDetailsList(AccountNo, pmomodel.ConSystemType, pmomodel.ConValueID, 0, pmomodel.GoodsNum, "");
                         }
 
                         optionModels.Add(pmomodel);
