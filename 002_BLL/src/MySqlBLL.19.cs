@@ -278,7 +278,7 @@ namespace BLL
                 string[] idArr = IDS.Split(',');
                 List<BathSqlModel> bathlist = new List<BathSqlModel>();
                 Hashtable ht = new Hashtable();
-                // whHt carries the values to set and ht carries the GoodsID condition. All updates
+                // whHt carries the values to set and ht carries the GoodsID and customer conditions. All updates
                 // share the same time and user.
                 Hashtable whHt = new Hashtable();
                 whHt["IsEnable"] = "否";
@@ -288,6 +288,7 @@ namespace BLL
                 foreach (string id in idArr)
                 {
                     ht["GoodsID"] = id;
+                    ht["CustomerCode"] = _CustomerCode;
                     bathlist.Add(CDAL.CommonUpdate_ReturnBathSql("Goods", whHt, ht, ""));
                     if (bathlist.Count > 100)
                     {
@@ -470,6 +471,7 @@ namespace BLL
                 Hashtable ht = new Hashtable();
                 ht["GoodsID"] = GoodsID;
                 ht["StoreHouseLocationID"] = StoreHouseLocationID;
+                ht["CustomerCode"] = _CustomerCode;
                 if (CDAL.CommonDeleteByWhere("GoodsLocation", ht) > 0)
                 {
                     ret_value.msg = "删除成功";
