@@ -641,7 +641,7 @@ namespace BLL
 
 
                             sqlList = new List<string>();
-                            sqlList.Add("update WarehouseOutTrueTicket set Auditor5='" + EscapeSqlText(TrueName) + "',Auditor5Time='" + DateTime.Now.ToString() + "',Auditor5Result='已处理',Auditor5Note='" + ticketcode + "' where TicketID='" + dr["TicketID"]?.ToString() + "'");
+                            sqlList.Add("update WarehouseOutTicket set Auditor5='" + EscapeSqlText(TrueName) + "',Auditor5Time='" + DateTime.Now.ToString() + "',Auditor5Result='已处理',Auditor5Note='" + ticketcode + "' where TicketID='" + dr["TicketID"]?.ToString() + "'");
                             CDAL.CommonTranBathSql(sqlList);
                         }
                     }
