@@ -330,6 +330,12 @@ namespace BLL
             ReturnModel RM = new ReturnModel();
             try
             {
+                if (!CheckInterfaceUserPassword(username, password))
+                {
+                    RM.msg = "接口账号密码有错";
+                    RM.isok = "fail";
+                    return Tools.ModelToJson(RM);
+                }
                 CompanyWxMsgPushResultTableModel DM = Tools.JsonToModel2Single<CompanyWxMsgPushResultTableModel>(JsonData);
                 if (DM.CustomerCode == "")
                 {
