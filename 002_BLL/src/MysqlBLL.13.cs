@@ -680,7 +680,6 @@ namespace BLL
                 Auto_HandleOrder_Childe(listNeedToHandOrder, NowTime, TrueName, UserID, LogSource, stringBuilder, model, out currentOrder);
 
 
-                model = new BatchErrorModel();
                 stopwatch.Stop();
                 TimeSpan ts3 = stopwatch.Elapsed;
                 mesage = "自动处理订单【" + allHandleCount + "】完成，用时【" + ts3.TotalSeconds.ToString("0.00") + "秒】";
