@@ -208,12 +208,13 @@ namespace BLL
                 else
                 {
                     DataHelper.AppendLineLog(sbError, $"配送单失败,订单号[{dr["TicketCode"]}]");
+                    wareHouseOutTickCode.Remove(DataHelper.ToStringNew(dr["TicketCode"]));
                 }
             }
             #region 需要修复下费用单
-            // Paid orders are recorded in the dictionary before their transaction commits. Their
-            // existing fee rows are re-pointed to the new dispatch ticket and picking list even if
-            // that order's transaction failed.
+            // Paid orders are recorded in the dictionary before their transaction commits, and
+            // are removed again if that transaction fails. Only committed orders have their
+            // existing fee rows re-pointed to the new dispatch ticket and picking list.
             if (wareHouseOutTickCode.Keys.Count > 0)
             {
                 List<string> tempTicketCodeList = wareHouseOutTickCode.Keys.ToList();
