@@ -629,7 +629,12 @@ namespace BLL
                 }
                 if (listSqlS.Count > 0)
                 {
-                    CDAL.CommonTranBathSql(listSqlS);
+                    if (!CDAL.CommonTranBathSql(listSqlS))
+                    {
+                        rModel.msg = "价格更新失败";
+                        rModel.isok = "fail";
+                        return Tools.ModelToJson<ReturnModel>(rModel);
+                    }
                 }
                 rModel.isok = "ok";
                 rModel.msg = "ok";
@@ -685,7 +690,12 @@ namespace BLL
                 }
                 if (listSqlS.Count > 0)
                 {
-                    CDAL.CommonTranBathSql(listSqlS);
+                    if (!CDAL.CommonTranBathSql(listSqlS))
+                    {
+                        rModel.msg = "价格更新失败";
+                        rModel.isok = "fail";
+                        return Tools.ModelToJson<ReturnModel>(rModel);
+                    }
                 }
                 rModel.isok = "ok";
                 rModel.msg = "ok";
