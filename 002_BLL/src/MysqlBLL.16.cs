@@ -144,7 +144,7 @@ namespace BLL
                     int ecmaxcode = DataHelper.ToInt(CDAL.CommonGetSystemMaxCode("GoodsCategory", "CagegoryID", "EJ", 5, null, true));
                     foreach (var i in result2)
                     {
-                        if (GoodsCategoryarr.Where(x => x.Field<string>("CategoryName") == i.CategoryName).Count() == 0)
+                        if (GoodsCategoryarr.Where(x => x.Field<string>("CategoryName") == i.CategoryName && x.Field<string>("ParentCagegoryName") == i.ParentCagegoryName).Count() == 0)
                         {
                             var parentgoodsmodel = dtParentGoodsCategory.AsEnumerable().Where(x => x.Field<string>("ParentCagegoryName") == i.ParentCagegoryName).Select(x =>
                             new
@@ -480,6 +480,7 @@ namespace BLL
                 ht["FirstCheckState"] = "已完成";
                 Hashtable wht = new Hashtable();
                 wht["ID"] = ID;
+                wht["CustomerCode"] = _CustomerCode;
                 if (CDAL.CommonUpdate("GoodsCheckInventoryDetail", ht, wht) > 0)
                 {
                     P_ReturnModel.isok = "ok";
