@@ -255,6 +255,7 @@ namespace BLL
                 var _Rediss = RedisBLL.SetValueWhenNotExist(_CustomerCode, _redisKey, returnGoodsModel_Total.XSUserName, 3);
                 if (!string.IsNullOrEmpty(_Rediss))
                 {
+                    _redisKey = "";
                     rm.msg = "提交失败【重复提交】【" + _Rediss + "】,请等3秒再提交";
                     rm.isok = "fail";
                     return Tools.ModelToJson<ReturnModel>(rm); ;
@@ -328,7 +329,7 @@ namespace BLL
                               , new string[] { "BalanceMoney", "TotalDiscountAmount" });
 
                 var oldBalanceMoney = dtDeliverTotal.Rows.Count > 0 ? DataHelper.ToDecimal(dtDeliverTotal.Rows[0]["BalanceMoney"]) : 0;
-                if (oldBalanceMoney < TicketTotalReturnAmoun + TotalMoney)//退货金额超过销售金额进客户欠款表
+                if (oldBalanceMoney < TotalMoney)//退货金额超过销售金额进客户欠款表
                 {
                     var _dicClientInfo = new Hashtable();
                     _dicClientInfo["CustomerCode"] = _CustomerCode;
@@ -475,8 +476,15 @@ namespace BLL
                             if (dtJjGoods.Rows.Count > 0)
                             {
                                 _hsBalance["LastPrice"] = dtJjGoods.Rows[0]["BalancePrice"];
-                                _hsBalance["BalancePrice"] = ((rd.CgRkNum + rd.CgTgNum) * rd.DiscountPrice + lastNum * DataHelper.ToDecimal(dtJjGoods.Rows[0]["BalancePrice"]))
-                                                             / (rd.CgRkNum + rd.CgTgNum + lastNum);
+                                if (rd.CgRkNum + rd.CgTgNum + lastNum == 0)
+                                {
+                                    _hsBalance["BalancePrice"] = _hsBalance["LastPrice"];
+                                }
+                                else
+                                {
+                                    _hsBalance["BalancePrice"] = ((rd.CgRkNum + rd.CgTgNum) * rd.DiscountPrice + lastNum * DataHelper.ToDecimal(dtJjGoods.Rows[0]["BalancePrice"]))
+                                                                 / (rd.CgRkNum + rd.CgTgNum + lastNum);
+                                }
                             }
                         }
                         else
