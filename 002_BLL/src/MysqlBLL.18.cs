@@ -329,7 +329,7 @@ namespace BLL
                     {
                         {"TicketID",WarehouseInTicketTotalModel.ID}
                     };
-                    TicketCode = WarehouseInTicketTotalModel.TicketCode;
+                    TicketCode = DataHelper.ToStringNew(CDAL.CommonSingleTableSingleColums("WarehouseInTicket", "TicketCode", htWhere));
                     var ProcessState = CDAL.CommonSingleTableSingleColums("WarehouseInTicket", "ProcessState", htWhere);
                     // Updates are refused for tickets that are abandoned (已废弃) or already
                     // reviewed. Both checks read current state before the batch runs.
@@ -340,7 +340,7 @@ namespace BLL
                         return Tools.ModelToJson(r);
                     }
                     //复核后不能修改
-                    var isUpdate = DAL.Get_PuchaseIsCanUpdate(WarehouseInTicketTotalModel.TicketCode);
+                    var isUpdate = DAL.Get_PuchaseIsCanUpdate(TicketCode);
                     if (!isUpdate)
                     {
                         r.msg = "当前单据已复核，不能进行修改";
@@ -351,7 +351,7 @@ namespace BLL
                     //删除明细表
                     Hashtable htdelete = new Hashtable()
                     {
-                        {"TicketCode",WarehouseInTicketTotalModel.TicketCode}
+                        {"TicketCode",TicketCode}
                     };
                     listBSM.Add(CDAL.CommonDeleteByWhere_ReturnBathSql("WarehouseInTicketDetail", htdelete, "D"));
 
@@ -679,7 +679,7 @@ namespace BLL
                     GoodsCode = x.Key.GoodsCode,
                     LocationCode = String.Join(",", x.Select(c => c.Field<string>("LocationCode")).Where(loc => !string.IsNullOrEmpty(loc)))
 
-                }).ToDictionary(x => x.GoodsName, x => x.LocationCode);
+                }).GroupBy(x => x.GoodsName).ToDictionary(g => g.Key, g => String.Join(",", g.Select(c => c.LocationCode).Where(loc => !string.IsNullOrEmpty(loc))));
                 #endregion
                 #region 合并
                 // Union removes rows that appear in both lists. Because the two lists split on
