@@ -167,9 +167,9 @@ namespace BLL
                     return Tools.ModelToJson<ReturnModel>(msgModel);
                 }
 
-                // 拼接区域+页码对应的Redis键名：区域全量键名前缀 + :页码（如ClientInfo_Paged:广州:1）
+                // 拼接区域+每页条数+页码对应的Redis键名：区域全量键名前缀 + :每页条数 + :页码（如ClientInfo_Paged:广州:20:1）
                 string areaKeyName = area == "全部" ? "All" : area;
-                string baseKeyPrefix = $"ClientInfo_Paged:{areaKeyName}"; // 基础前缀（区分区域）
+                string baseKeyPrefix = $"ClientInfo_Paged:{areaKeyName}:{pageSize}"; // 基础前缀（区分区域和每页条数）
                 string totalPagesKey = $"{baseKeyPrefix}:TotalPages"; // 该区域的总页数键名
                 string totalCountKey = $"{baseKeyPrefix}:TotalCount"; // 该区域的总条数键名
                 string currentPageCacheKey = $"{baseKeyPrefix}:{pageIndex}"; // 当前页缓存键名
@@ -214,7 +214,7 @@ namespace BLL
                 {
                     for (int page = 1; page <= totalPageCount; page++) // 遍历该区域所有页码，逐页缓存
                     {
-                        // 每页的缓存键名：前缀 + :页码（如ClientInfo_Paged:广州:1、ClientInfo_Paged:广州:2）
+                        // 每页的缓存键名：前缀 + :页码（如ClientInfo_Paged:广州:20:1、ClientInfo_Paged:广州:20:2）
                         string currentKey = $"{baseKeyPrefix}:{page}";
 
                         // 截取该区域当前页的纯数据（复用DataHelper的GetPagedDataTable方法，确保分页逻辑一致）
