@@ -39,7 +39,7 @@ namespace BLL
                     List<string> sqllist = new List<string>();
                     sqllist.Add("update GoodsCheckInventoryDetail set SecondPerson='" + opuserSql + "',SecondTime='" + DateTime.Now.ToString() + "',SecondCheckState='已完成' where  CustomerCode='" + _CustomerCode + "' and TicketCode='" + ticketCodeSql + "' and FirstCheckState='待处理' and AddNum=0 and RedNum=0");
                     sqllist.Add("update GoodsCheckInventoryDetail set CheckPerson='" + opuserSql + "',CheckTime='" + DateTime.Now.ToString() + "',FirstCheckState='已完成' where FirstCheckState='待处理' and TicketCode='" + ticketCodeSql + "' and CustomerCode='" + _CustomerCode + "'");
-                    CDAL.CommonTranBathSql(sqllist);
+                    bl = CDAL.CommonTranBathSql(sqllist);
                 }
                 else
                 {
