@@ -10,6 +10,8 @@ namespace BLL.WeChat
 
         private static object yasLock = new object();
 
+        private static readonly Random yasRandom = new Random();
+
         /// <summary>
         /// 获取订单号   
         /// </summary>  
@@ -21,9 +23,9 @@ namespace BLL.WeChat
             // covered.
             lock (yasLock)
             {
-                // A new Random per call is seeded from the clock, so calls in the same tick can
-                // draw the same number.
-                Random ran = new Random();
+                // One shared Random, used under the lock, so calls in the same tick draw
+                // successive numbers from the same sequence.
+                Random ran = yasRandom;
                 // Example: 20240101120000123 plus 0 to 99999, unpadded, so the length varies from
                 // 18 to 22 characters.
                 code = DateTime.Now.ToString("yyyyMMddHHmmssfff") + ((int)(ran.NextDouble() * 1000 * 100)).ToString();
