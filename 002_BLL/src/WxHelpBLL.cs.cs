@@ -187,7 +187,7 @@ namespace BLL
                     string resu = HttpRequestHandler.GetUrl(tokenUrl);
                     JObject jarry = new JObject();
                     jarry["data"] = JObject.Parse(resu);
-                    md.msg = tokenUrl;
+                    md.msg = "";
                     md.isok = Returnkey.ok;
                     md.result = resu;                   
                 }
