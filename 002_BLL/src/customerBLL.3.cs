@@ -78,6 +78,7 @@ namespace BLL
 
                     if (bothisOrNo)
                     {
+                        dtReturn.Rows.Clear();
                         foreach (DataRow dr1 in dt.Rows)
                         {
                             
