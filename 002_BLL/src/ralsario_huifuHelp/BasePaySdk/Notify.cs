@@ -32,12 +32,13 @@ namespace BLL.ralsario_huifuHelp.BasePaySdk
             s.Seek(0, SeekOrigin.Begin);
             int count = 0;
             Byte[] buffer = new Byte[1024];
+            Decoder decoder = Encoding.UTF8.GetDecoder();
+            char[] chars = new char[Encoding.UTF8.GetMaxCharCount(1024)];
             StringBuilder builder = new StringBuilder();
             while ((count = s.Read(buffer, 0, 1024)) > 0)
             {
-                // Decoding each 1024-byte chunk separately can split a multi-byte UTF-8 character
-                // at a chunk edge.
-                builder.Append(Encoding.UTF8.GetString(buffer, 0, count));
+                // The decoder keeps partial multi-byte UTF-8 characters between 1024-byte chunks.
+                builder.Append(chars, 0, decoder.GetChars(buffer, 0, count, chars, 0));
             }
             s.Flush();
             // Closes the request input stream, so later readers of this request cannot reread the
