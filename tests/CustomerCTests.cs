@@ -132,6 +132,10 @@ values(@p0,'CH1','C西红柿',3,1,'是','CP1','C蔬菜','CHC1','C茄果','1','�
             var option = Rows(home).Single()["OptionList"].Single();
             Assert.Equal("CT1|C精选", (string)option["ConValueID"] + "|" + (string)option["ControlName"]);
             Assert.Equal(new[] { "C西红柿", "C香蕉" }, option["GoodsList"].Select(x => (string)x["GoodsName"]).OrderBy(x => x, StringComparer.Ordinal));
+            Sql("insert into PhoneHomeLayoutAssembly(CustomerCode,ModuleNo,AssemblyNo,AssemblyName,AssemblyType,IsShowName,[Rows],[Columns],Sort) values(@p0,'CM2','CA2','C搜','Tab列表','是',1,2,1)", T);
+            Sql("insert into PhoneHomeAssemblyDetail(CustomerCode,AssemblyNo,ControlID,ControlName,ConSystemType,ConValueID,GoodsNum,Sort) values(@p0,'CA2','CT2','C搜茄','搜索','C茄',5,1)", T);
+            var searchOption = Rows(Call(bll.Get_PhomeModuleJson(U, P, "ch_acc", "CM2"))).Single()["OptionList"].Single();
+            Assert.Equal(new[] { "C茄子" }, searchOption["GoodsList"].Select(x => (string)x["GoodsName"]));
 
             var search = JObject.Parse((string)Call(bll.Get_ModuleHomeGoodsGroup_List(U, P, "ch_acc", "搜索", "C茄"))["result"]);
             Assert.Equal("CHC1", (string)search["Item1"].Single()["CagegoryID"]);

@@ -167,7 +167,7 @@ values(@p0,'HPD1','HK1','H萝卜','斤',10,0,0,'待处理','待处理'),(@p0,'HP
         public void Inventory_ShowsStockPendingExpiredAndLocations_LocationsAreLinkedAndUnlinked()
         {
             var bll = new MysqlBLL();
-            Sql("insert into Goods(CustomerCode,GoodsCode,GoodsName,IsEnable) values(@p0,'HI1','H库土豆','是'),(@p0,'HI2','H库洋葱','是')", T);
+            Sql("insert into Goods(CustomerCode,GoodsCode,GoodsName,IsEnable,CategoryName) values(@p0,'HI1','H库土豆','是','H根茎'),(@p0,'HI2','H库洋葱','是','H葱蒜')", T);
             Sql("insert into StoreHouseLocation(CustomerCode,LocationCode) values(@p0,'HA-01'),(@p0,'HA-02')", T);
             Sql("insert into sys_Parameter(CustomerCode,KeyType,KeyValue) values(@p0,'不可用过期','7'),(@p0,'不可用报损','8')", T);
             Sql("insert into WarehouseInTrueTicket(CustomerCode,TicketCode,AddDate,Auditor5Result) values(@p0,'HRK-I1',getdate(),'已处理')", T);
@@ -186,6 +186,7 @@ values(@p0,'HPD1','HK1','H萝卜','斤',10,0,0,'待处理','待处理'),(@p0,'HP
             Assert.Equal(new[] { "H库土豆", "H库洋葱" }, store.Select(x => (string)x["GoodsName"]));
             Assert.Equal("HA-01,HA-02", (string)store[0]["LocationCode"]);
             Assert.Equal(new[] { 10m, 10m, 2m, 2m, 0m }, new[] { "TotalQty", "CanUseQty", "PendingRelease", "ExpireQty", "FrmLossQty" }.Select(k => (decimal)store[0][k]));
+            Assert.Equal("H库土豆", (string)Rows(bll.Get_InventoryViewStore(U, P, "{\"GoodsName\":\"H库\",\"CagegoryName\":\"H根茎\",\"PageRow\":0,\"PageSize\":10}")).Single()["GoodsName"]);
             var list = Rows(bll.GoodsLocationGetList(U, P, "{\"GoodsName\":\"H库\",\"PageRow\":0,\"PageSize\":10}"));
             Assert.Equal(2, ((JArray)list[0]["LocationDetails"]).Count);
             Assert.Equal(10m, (decimal)list[0]["TotalInventory"]);
@@ -228,12 +229,14 @@ values(@p0,'HPD1','HK1','H萝卜','斤',10,0,0,'待处理','待处理'),(@p0,'HP
             Ok(bll.Post_Ps_InsertReturnGoods(U, P, rtotal, "[{\"ID\":" + d1 + ",\"PsConQuantifty\":2},{\"ID\":" + d2 + ",\"PsConQuantifty\":1}]", "[{\"DetailID\":" + d1 + ",\"UserType\":\"配送\",\"PicUrl\":\"/h/1.jpg\"}]"));
             Ok(bll.Post_Kg_InsertReturnGoods(U, P, rtotal, "[{\"ID\":" + d1 + ",\"KGConQuantifty\":2},{\"ID\":" + d2 + ",\"KGConQuantifty\":1}]", ""));
             Assert.Equal("库管已确认", (string)Rows(bll.Get_ReturnGoodsTicketList(U, P, q)).Single()["Auditor2Result"]);
+            Sql("insert into GoodsBuyBalancePriceInf(CustomerCode,GoodsCode,BalancePrice,PriceTime) values(@p0,'HR2',3,getdate())", T);
             Ok(bll.Post_CgCon_InsertReturnGoods(U, P, rtotal, "[{\"ID\":" + d1 + ",\"GoodsState\":\"已接受\",\"CgRkNum\":2},{\"ID\":" + d2 + ",\"GoodsState\":\"已接受\",\"CgBsNum\":1}]"));
             Assert.Equal("该退货单已审核，请刷新后查看", (string)JObject.Parse(bll.Post_CgCon_InsertReturnGoods(U, P, rtotal, "[]"))["msg"]);
 
             Assert.Equal(35m, Convert.ToDecimal(Scalar("select BalanceMoney from DeliverTicketCodeTotalFee where TicketCode='HPS-R1'")));
             Assert.Equal(15m, Convert.ToDecimal(Scalar("select TotalReturnAmount from WarehouseOutTicket where TicketCode='HPS-R1'")));
             Assert.Equal(2m, Convert.ToDecimal(Scalar("select ReturnQuantity from WarehouseOutTicketDetail where ID=@p0", l1)));
+            Assert.Equal(2, Convert.ToInt32(Scalar("select count(*) from GoodsBuyBalancePriceInf where CustomerCode=@p0 and GoodsCode='HR2' and BalancePrice=3", T)));
             Assert.Equal("H餐饮", Scalar("select Channel from GoodsReturnProfit where CustomerCode=@p0 and PSTicketCode='HPS-R1'", T));
             Assert.Equal(-2m, Convert.ToDecimal(Scalar("select BalanceMoney from GoodsReturnProfit where CustomerCode=@p0 and PSTicketCode='HPS-R1'", T)));
             Assert.Equal(3m, Convert.ToDecimal(Scalar("select sum(d.Quantity) from WarehouseInTrueTicketDetail as d inner join WarehouseInTrueTicket as h on d.TicketCode=h.TicketCode where h.CustomerCode=@p0 and d.GoodsCode in ('HR1','HR2')", T)));
@@ -245,6 +248,18 @@ values(@p0,'HPD1','HK1','H萝卜','斤',10,0,0,'待处理','待处理'),(@p0,'HP
             string rt2 = Rows(bll.Get_ReturnGoodsTicketList(U, P, q)).Select(x => (string)x["TicketCodeTic"]).Single(x => x != rt);
             Ok(bll.Post_XS_ReturnGoodsTovoid(U, P, "{\"XsUserID\":\"hxs\",\"XSUserName\":\"H销售\",\"RtTicketCode\":\"" + rt2 + "\"}"));
             Assert.Equal(rt, (string)Rows(bll.Get_ReturnGoodsTicketList(U, P, q)).Single()["TicketCodeTic"]);
+
+            // A second return within what is still owed lowers the balance again.
+            Ok(bll.Post_XS_InsertReturnGoods(U, P, total, "[{\"ID\":" + l1 + ",\"ReturnQuantity\":4},{\"ID\":" + l2 + ",\"ReturnQuantity\":1}]"));
+            string rt3 = Rows(bll.Get_ReturnGoodsTicketList(U, P, q)).Select(x => (string)x["TicketCodeTic"]).Single(x => x != rt);
+            d = JObject.Parse((string)Ok(bll.Get_ReturnGoodsTicketDetail(U, P, rt3))["result"]);
+            string e1 = (string)((JArray)d["Detail"]).Single(x => (string)x["GoodsCode"] == "HR1")["ID"], e2 = (string)((JArray)d["Detail"]).Single(x => (string)x["GoodsCode"] == "HR2")["ID"];
+            string rtotal3 = "{\"XsUserID\":\"hx\",\"XSUserName\":\"H经手\",\"RtTicketCode\":\"" + rt3 + "\"}";
+            Ok(bll.Post_CgJs_InsertReturnGoods(U, P, rtotal3, "[{\"ID\":" + e1 + ",\"GoodsState\":\"已接受\"},{\"ID\":" + e2 + ",\"GoodsState\":\"已接受\"}]"));
+            Ok(bll.Post_Ps_InsertReturnGoods(U, P, rtotal3, "[{\"ID\":" + e1 + ",\"PsConQuantifty\":4},{\"ID\":" + e2 + ",\"PsConQuantifty\":1}]", ""));
+            Ok(bll.Post_Kg_InsertReturnGoods(U, P, rtotal3, "[{\"ID\":" + e1 + ",\"KGConQuantifty\":4},{\"ID\":" + e2 + ",\"KGConQuantifty\":1}]", ""));
+            Ok(bll.Post_CgCon_InsertReturnGoods(U, P, rtotal3, "[{\"ID\":" + e1 + ",\"GoodsState\":\"已接受\",\"CgRkNum\":4},{\"ID\":" + e2 + ",\"GoodsState\":\"已接受\",\"CgRkNum\":1}]"));
+            Assert.Equal(10m, Convert.ToDecimal(Scalar("select BalanceMoney from DeliverTicketCodeTotalFee where TicketCode='HPS-R1'")));
         }
 
         [Fact]
@@ -310,12 +325,14 @@ values(@p0,'HCP1','H南瓜','H蔬菜','H瓜类','1','H箱',8,1,'是'),(@p0,'HCP2
             Sql("insert into GoodsPictureInf(CustomerCode,GoodsCode,GoodsName,IsEnable,PictureNum,PictureUrl) values(@p0,'HCP1','H南瓜','启用',1,'p1.jpg'),(@p0,'HCP2','H丝瓜','启用',1,'p2.jpg')", T);
             Sql("insert into AreaInf(CustomerCode,Area,IsEnable) values('THC','HC东区','是')");
             Sql("insert into SysDict(DictCode,CustomerCode,DictContent) values('sp','THC','H斤')");
+            Sql("insert into GoodsCategory(CustomerCode,CagegoryID,CategoryName,ParentCagegoryID,ParentCagegoryName) values('THC','HCX1','H瓜类','HCX0','H水果')");
             var r = Ok(bll.Post_GoodsCopayToOtherCompany(U, P, T, "THC|THX", "HCP1,HCP2", "h1"));
             Assert.Equal("新建规格:1条；新建一级类:1条；新建二级类:1条；新建货物:2条；新建区域货物:2条；新建货物图片:2条；", (string)r["result"]);
             Assert.Contains("THX", (string)r["msg"]);
             string specId = Db.One("select DictID from SysDict where CustomerCode='THC' and DictContent='H箱'");
             Assert.NotEqual(Db.One("select DictID from SysDict where CustomerCode='THC' and DictContent='H斤'"), specId);
             Assert.Equal("2", Db.One("select count(*) from Goods where CustomerCode='THC' and GoodsName in ('H南瓜','H丝瓜') and DictCode=@p0", specId));
+            Assert.Equal("H蔬菜", Db.One("select ParentCagegoryName from Goods where CustomerCode='THC' and GoodsName='H南瓜'"));
             Assert.Equal("2", Db.One("select count(distinct p.PictureUrl) from GoodsPictureInf p join Goods g on g.CustomerCode='THC' and g.GoodsCode=p.GoodsCode and g.GoodsName=p.GoodsName where p.CustomerCode='THC'"));
         }
     }

@@ -80,6 +80,7 @@ values('GO1','GG1','G白菜','GC1','G叶菜','GP1','G蔬菜','1','斤',10,5,5,50
             Sql("insert into WareHousePackList(TicketCode,CustomerCode,AddDate,ProcessState) values('GPK1',@p0,@p1,'未完成')", T, DateTime.Now);
             Sql("insert into PackListInfo(CustomerCode,PackTicketCode,GoodsCode,GoodsName,OrderQty,kcQty,kfch,cgl) values(@p0,'GPK1','GG1','G白菜',10,4,4,6),(@p0,'GPK1','GG2','G土豆',3,0,0,3),(@p0,'GPK1','GG3','G苹果',2,5,2,0)", T);
             Sql("insert into StoreHouseLocation(CustomerCode,LocationCode) values(@p0,'GA-01')", T);
+            Sql("insert into Goods(CustomerCode,GoodsCode,GoodsName,IsEnable) values(@p0,'GG9','G白菜','是')", T);
             Sql("insert into GoodsLocation(CustomerCode,GoodsID,StoreHouseLocationID) select @p0,(select GoodsID from Goods where CustomerCode=@p0 and GoodsCode='GG1'),MAX(ID) from StoreHouseLocation where CustomerCode=@p0", T);
             var rows = Rows(Call(new MysqlBLL().Get_PackOutConfirmList(U, P, "gKeep")));
             Assert.Equal(new[] { "G白菜", "G苹果" }, rows.Select(x => (string)x["GoodsName"]).OrderBy(x => x, StringComparer.Ordinal));

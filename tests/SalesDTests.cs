@@ -34,6 +34,17 @@ namespace Tests
         }
 
         [Fact]
+        public void ClientPages_AreCachedForEachPageSize()
+        {
+            Sql("insert into ClientInfo(CustomerCode,ClientNo,ClientName,ClientArea,IsEnable) values(@p0,'DPG1','D甲','D页区','启用'),(@p0,'DPG2','D乙','D页区','启用')", T);
+            var bll = new MysqlBLL();
+            Assert.Equal(2, Rows(Call(bll.Get_ClientInfo_list_ByArea_Paged(U, P, "{'Area':'D页区','PageRow':0,'PageSize':2}"))).Count);
+            var page = Call(bll.Get_ClientInfo_list_ByArea_Paged(U, P, "{'Area':'D页区','PageRow':0,'PageSize':1}"));
+            Assert.Single(Rows(page));
+            Assert.Equal(2, (int)page["TotalPage"]);
+        }
+
+        [Fact]
         public void WrongPasswordOrUnknownAccount_IsRefused()
         {
             var bll = new MysqlBLL();
