@@ -10,7 +10,7 @@ namespace Tests
         [Fact]
         public void JsonToDataTable_KeepsLaterDecimalsAfterAnIntegerFirstRow()
         {
-            // As MysqlBLL.7 reads a posted detail list: Quantity 1 then 1.5 must not become 2.
+            // As MysqlBLL.DeliveryAndPrinting reads a posted detail list: Quantity 1 then 1.5 must not become 2.
             DataTable dt = Tools.JsonToDataTable_NEW("[{\"ID\":1,\"Quantity\":1},{\"ID\":2,\"Quantity\":1.5,\"Note\":null}]");
             Assert.Equal(1.5m, MySqlDAL.DataHelper.ToDecimal(dt.Rows[1]["Quantity"].ToString()));
             Assert.Equal(DBNull.Value, dt.Rows[1]["Note"]);
@@ -19,7 +19,7 @@ namespace Tests
         [Fact]
         public void DataTableToListModel_FillsByColumnName_AndLeavesNullsAtTheDefault()
         {
-            // As MysqlBLL.10 turns a DAL table into models: a NULL int column must not throw.
+            // As MysqlBLL.StockInOutTickets turns a DAL table into models: a NULL int column must not throw.
             var dt = new DataTable();
             dt.Columns.Add("ClientNo", typeof(string));
             dt.Columns.Add("AddDate", typeof(DateTime));

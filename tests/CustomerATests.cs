@@ -9,7 +9,7 @@ using static Tests.Db;
 
 namespace Tests
 {
-    /// <summary>Customer side, part A (CustomerBLL.cs, .2) through CustomerBLL's entry methods, tenant TA, interface account userA.</summary>
+    /// <summary>Customer side, part A (CustomerBLL.cs, CustomerBLL.OrdersAndLogin) through CustomerBLL's entry methods, tenant TA, interface account userA.</summary>
     public class CustomerATests
     {
         const string U = "TA", P = "<interface-password>", T = "TA";

@@ -8,7 +8,7 @@ using static Tests.Db;
 
 namespace Tests
 {
-    /// <summary>Customer side, part B (customerBLL.3.cs, CustomerBLL.4.cs) through CustomerBLL's entry methods, tenant TB, interface account userB.</summary>
+    /// <summary>Customer side, part B (CustomerBLL.AccountsAndGoodsInfo, CustomerBLL.HomeNoticeAndCart) through CustomerBLL's entry methods, tenant TB, interface account userB.</summary>
     public class CustomerBTests
     {
         const string U = "TB", P = "<interface-password>", T = "TB";

@@ -14,7 +14,7 @@ using static Tests.Db;
 
 namespace Tests
 {
-    /// <summary>Customer side, part C (CustomerBLL.5-8, WxHelpBLL) through their entry methods, tenant TC, interface account userC.</summary>
+    /// <summary>Customer side, part C (CustomerBLL.StockAndPickUp, .BalanceAndStores, .StoresAndHomePage, .PhoneGoodsList, WxHelpBLL) through their entry methods, tenant TC, interface account userC.</summary>
     public class CustomerCTests
     {
         const string U = "TC", P = "<interface-password>", T = "TC";

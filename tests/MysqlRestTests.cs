@@ -10,7 +10,7 @@ using static Tests.Db;
 
 namespace Tests
 {
-    /// <summary>The rest of MysqlBLL (.6, .16, .17, .19, .20, .asmx, .BLL) through its entry methods, tenant TH, interface account userH.</summary>
+    /// <summary>The rest of MysqlBLL (.Purchasing, .SharingAndStockTaking, .SalesReturns, .DelistingAndLocations, .DeliveryLineSuppliers, .asmx, .CarLoadingAndFreight) through its entry methods, tenant TH, interface account userH.</summary>
     public class MysqlRestTests
     {
         const string U = "TH", P = "<interface-password>", T = "TH";

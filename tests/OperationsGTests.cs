@@ -8,7 +8,7 @@ using static Tests.Db;
 
 namespace Tests
 {
-    /// <summary>Operations, part G (MysqlBLL.7, .8, .12-.15, .18, BathOrderHandBLL) through MysqlBLL's entry methods, tenant TG, interface account userG.</summary>
+    /// <summary>Operations, part G (MysqlBLL.DeliveryAndPrinting, .LoginAndGoodsImages, .ClientAbandonAndNewGoods, .GoodsAndAutoOrders, .AutoOrderHandling, .BatchOrdersAndPrices, .PurchaseRequestsAndPicking, BathOrderHandBLL) through MysqlBLL's entry methods, tenant TG, interface account userG.</summary>
     public class OperationsGTests
     {
         const string U = "TG", P = "<interface-password>", T = "TG";

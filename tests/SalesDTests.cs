@@ -8,7 +8,7 @@ using static Tests.Db;
 
 namespace Tests
 {
-    /// <summary>Sales side, part D (MysqlBLL.cs, .2, .3) through MysqlBLL's entry methods, tenant TD, interface account userD.</summary>
+    /// <summary>Sales side, part D (MysqlBLL.cs, .Clients, .SalesOrders) through MysqlBLL's entry methods, tenant TD, interface account userD.</summary>
     public class SalesDTests
     {
         const string U = "TD", P = "<interface-password>", T = "TD";

@@ -8,7 +8,7 @@ using static Tests.Db;
 
 namespace Tests
 {
-    /// <summary>Sales side, part E (MysqlBLL.4, .5, .9) through MysqlBLL's entry methods, tenant TE, interface account userE.</summary>
+    /// <summary>Sales side, part E (MysqlBLL.SalesLoginAndMenus, .ChargesAndPickup, .ClientApplyAndVisits) through MysqlBLL's entry methods, tenant TE, interface account userE.</summary>
     public class SalesETests
     {
         const string U = "TE", P = "<interface-password>", T = "TE";

@@ -8,7 +8,7 @@ using static Tests.Db;
 
 namespace Tests
 {
-    /// <summary>Warehouse, part F (MysqlBLL.10.cs, .11: stock-in and stock-out tickets, the visit map, purchase and delivery tickets to stock-in/out)
+    /// <summary>Warehouse, part F (MysqlBLL.StockInOutTickets, .InOutTicketUpdates: stock-in and stock-out tickets, the visit map, purchase and delivery tickets to stock-in/out)
     /// through MysqlBLL's entry methods, tenant TF, interface account userF.</summary>
     public class WarehouseFTests
     {
