@@ -329,7 +329,7 @@ namespace BLL
                     {
                         {"TicketID",WarehouseInTicketTotalModel.ID}
                     };
-                    TicketCode = DataHelper.ToStringNew(CDAL.CommonSingleTableSingleColums("WarehouseInTicket", "TicketCode", htWhere));
+                    TicketCode = CDAL.CommonSingleTableSingleColums("WarehouseInTicket", "TicketCode", htWhere);
                     var ProcessState = CDAL.CommonSingleTableSingleColums("WarehouseInTicket", "ProcessState", htWhere);
                     // Updates are refused for tickets that are abandoned (已废弃) or already
                     // reviewed. Both checks read current state before the batch runs.

@@ -25,10 +25,9 @@ namespace BLL.WeChat
             {
                 // One shared Random, used under the lock, so calls in the same tick draw
                 // successive numbers from the same sequence.
-                Random ran = yasRandom;
                 // Example: 20240101120000123 plus 0 to 99999, unpadded, so the length varies from
                 // 18 to 22 characters.
-                code = DateTime.Now.ToString("yyyyMMddHHmmssfff") + ((int)(ran.NextDouble() * 1000 * 100)).ToString();
+                code = DateTime.Now.ToString("yyyyMMddHHmmssfff") + ((int)(yasRandom.NextDouble() * 1000 * 100)).ToString();
             }
             return code;
         }
