@@ -21,6 +21,7 @@ namespace Tests
             RuntimeHelpers.RunClassConstructor(typeof(MySqlDAL.MySqlHelper).TypeHandle);
             RuntimeHelpers.RunClassConstructor(typeof(BLL.WxHelpBLL).TypeHandle);
             RuntimeHelpers.RunClassConstructor(typeof(RdisClass.RedisData).TypeHandle);
+            RuntimeHelpers.RunClassConstructor(typeof(BLL.Tools).TypeHandle);
         }
     }
 }

@@ -42,12 +42,12 @@ namespace BLL
 
 
         /// <summary>
-        /// Succeeds only for the fixed interface password and a username that maps to a customer
-        /// code. A failed lookup still overwrites _CustomerCode with the empty result.
+        /// Succeeds only for the interface password (setting InterfacePassword) and a username that maps
+        /// to a customer code. A failed lookup still overwrites _CustomerCode with the empty result.
         /// </summary>
         protected bool CheckInterfaceUserPassword(string username, string password)
         {
-            if (password == "<interface-password>")
+            if (password == Tools.InterfacePassword)
             {
                 _CustomerCode = _XSDAL.CustomerCodeReturn(username);
 

@@ -29,7 +29,7 @@ namespace BLL
         }
         private bool CheckInterfaceUserPassword(string username, string password)
         {
-            if (password == "<interface-password>")
+            if (password == Tools.InterfacePassword)
             {
                 //获取授权码
                 _CustomerCode = DAL.CustomerCodeReturn(username);
@@ -116,7 +116,7 @@ namespace BLL
                 string[] arr = key.Split('_');
                 if (arr.Length > 1)
                 {
-                    string ss = Post_BatchUpdateOrderState(arr[0], "<interface-password>", arr[1]);
+                    string ss = Post_BatchUpdateOrderState(arr[0], Tools.InterfacePassword, arr[1]);
                     Tools.WriteLog(ss, "[订单过期订阅事件处理返回结果【" + key + "】]");
                 }
             }

@@ -45,7 +45,7 @@ namespace BLL
 
         private bool CheckInterfaceUserPassword(string username, string password)
         {
-            if (password == "<interface-password>")
+            if (password == Tools.InterfacePassword)
             {
                 this._CustomerCode = DAL.CustomerCodeReturn(username);
 

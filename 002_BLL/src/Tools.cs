@@ -21,6 +21,11 @@ namespace BLL
         /// </summary>
         public static int RedisExpirationSecond = 1800;
 
+        /// <summary>
+        /// 接口口令（设置 InterfacePassword）
+        /// </summary>
+        public static readonly string InterfacePassword = System.Configuration.ConfigurationManager.AppSettings["InterfacePassword"];
+
         // 输出的时间一律为 yyyy-MM-dd HH:mm:ss；读入时值为 null 的属性保持默认值
         static readonly JsonSerializerSettings WriteSettings = new JsonSerializerSettings { DateFormatString = "yyyy-MM-dd HH:mm:ss" };
         static readonly JsonSerializerSettings ReadSettings = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore };

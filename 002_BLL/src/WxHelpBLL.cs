@@ -38,7 +38,7 @@ namespace BLL
         /// <returns>公司代码</returns>
         private bool CheckInterfaceUserPassword(string username, string password)
         {
-            if (password == "<interface-password>")
+            if (password == Tools.InterfacePassword)
             {
                 _CustomerCode = DAL.CustomerCodeReturn(username);
                 if (_CustomerCode == "")
