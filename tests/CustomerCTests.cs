@@ -179,6 +179,7 @@ values(@p0,'CH1','C西红柿',3,1,'是','CP1','C蔬菜','CHC1','C茄果','1','�
             Sql("insert into ClientCapitalDetail(CustomerCode,ClientNo,InoutType,Accounttype,Money,Recdate,Isenable) values(@p0,'CP01','收入','充值',20,'2026-11-01','是')", T);
             var wx = new WxHelpBLL();
             Assert.Equal("当前单据或余额账户发生了变化，支付失败", (string)Call(wx.GetWxPayInfo(U, P, "cp_acc", "oCP", "XSCP0001", "T_MINIAPP", "{\"OrderMoney\":60,\"PayMoney\":30,\"YeDkMoney\":30,\"ZkjDkMoney\":0,\"ZkjDkIDList\":\"\"}"))["msg"]);
+            Assert.Equal("当前单据或余额账户发生了变化，支付失败", (string)Call(wx.GetWxPayInfo(U, P, "cp_acc", "oCP", "XSCP0001", "T_MINIAPP", "{\"OrderMoney\":60,\"PayMoney\":40,\"YeDkMoney\":0,\"ZkjDkMoney\":20,\"ZkjDkIDList\":\"\"}"))["msg"]);
 
             var pay = Call(wx.GetWxPayInfo(U, P, "cp_acc", "oCP", "XSCP0001", "T_MINIAPP", "{\"OrderMoney\":60,\"PayMoney\":40,\"YeDkMoney\":20,\"ZkjDkMoney\":0,\"ZkjDkIDList\":\"\"}"));
             Assert.Equal("ok", (string)pay["isok"]);

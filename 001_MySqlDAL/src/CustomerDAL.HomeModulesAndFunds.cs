@@ -107,7 +107,7 @@ order by b.CouponNumerica desc,a.DeadLine asc";
         }
 
         /// <summary>
-        /// 逗号分隔的ID中仍有效、未过期的优惠券
+        /// 逗号分隔的ID中仍有效、未过期的优惠券及其面额
         /// </summary>
         public DataTable GetGetCouponReceiveUse(string ZkjDkIDList)
         {
@@ -122,7 +122,7 @@ order by b.CouponNumerica desc,a.DeadLine asc";
                 names.Add("@ID" + names.Count);
                 param.Add(new SqlParameter(names[names.Count - 1], DataHelper.ToInt(id.Trim())));
             }
-            string sql = "select ID,CouponName,ClientNo from CouponReceiveUseInf where ID in (" + (names.Count == 0 ? "NULL" : string.Join(",", names)) + ") and CustomerCode=@CustomerCode and CouponState='有效' and DeadLine>=@Now";
+            string sql = "select a.ID,a.CouponName,a.ClientNo,b.CouponNumerica from CouponReceiveUseInf as a inner join CouponAnnounce as b on a.CouponID=b.ID and a.CustomerCode=b.CustomerCode where a.ID in (" + (names.Count == 0 ? "NULL" : string.Join(",", names)) + ") and a.CustomerCode=@CustomerCode and a.CouponState='有效' and a.DeadLine>=@Now";
             param.Add(new SqlParameter("@CustomerCode", _CustomerCode ?? ""));
             param.Add(new SqlParameter("@Now", DateTime.Now));
             return SqlHelper.GetDataTable(sql, CommandType.Text, param.ToArray());

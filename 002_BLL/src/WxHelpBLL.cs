@@ -1520,6 +1520,7 @@ namespace BLL
                     {
                         return false;
                     }                  
+                    decimal ZkjMoney = 0;
                     string ZkjDkIDList = md.ZkjDkIDList.TrimEnd(',');
                     if (ZkjDkIDList != "")
                     {
@@ -1536,6 +1537,14 @@ namespace BLL
                         {
                             return false;
                         }
+                        foreach (DataRow drZkj in dtZkj.Rows)
+                        {
+                            ZkjMoney += DataHelper.ToDecimal(drZkj["CouponNumerica"]);
+                        }
+                    }
+                    if (md.ZkjDkMoney > ZkjMoney)
+                    {
+                        return false;
                     }                   
                     if (md.PayMoney == 0 || md.OrderMoney - md.YeDkMoney - md.ZkjDkMoney != md.PayMoney)
                     {
