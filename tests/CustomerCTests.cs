@@ -57,6 +57,8 @@ namespace Tests
             var tooMany = Call(bll.Post_ClientPickUpGoods_Insert(U, P, order, "[{\"ID\":" + id1 + ",\"PickNumber\":6}]"));
             Assert.Equal("fail", (string)tooMany["isok"]);
             Assert.Contains("库存不满足", (string)tooMany["msg"]);
+            Assert.Contains("必须大于0", (string)Call(bll.Post_ClientPickUpGoods_Insert(U, P, order, "[{\"ID\":" + id1 + ",\"PickNumber\":2},{\"ID\":" + id2 + ",\"PickNumber\":0}]"))["msg"]);
+            Assert.Equal("5", One("select CONVERT(int,Inventory) from ClientAccountInventoryView where ID=@p0", id1));
             Assert.Equal("提交数据为空", (string)Call(bll.Post_ClientStockGoods_Insert(U, P, order, "[]"))["msg"]);
         }
 

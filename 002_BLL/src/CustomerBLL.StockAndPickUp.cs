@@ -300,6 +300,9 @@ namespace BLL
                     #endregion
                     if (strMsg.Length > 0)
                     {
+                        //有货物取货失败时作废本次生成的取货单及仓库取货主单
+                        CDAL.CommonUpdate(TableName, new Hashtable() { { "TicState", "已作废" } }, whereHT);
+                        CDAL.CommonUpdate("WareHouseOrderTicket", new Hashtable() { { "State", "已作废" } }, whereHT2);
                         ret.isok = "fail";
                         ret.msg = strMsg.ToString();
                     }
