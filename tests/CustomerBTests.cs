@@ -156,6 +156,8 @@ values(@p0,@p1,@p2,'S2','斤',5,1,'','是','TBC1','TB叶菜','')", T, G2, "TB菠
             string id = (string)may[0]["ID"];
             Assert.Equal("ok", (string)Call(bll.Post_clientRecord_Delete(U, P, acct, id))["isok"]);
             Assert.Equal("当前记录已被删除，请重新查询", (string)Call(bll.Post_clientRecord_Delete(U, P, acct, id))["msg"]);
+            Sql("insert into ClientAccountInfo(AccountNo,CustomerCode,ClientNo,MajorSub,IsLocked) values(@p0,@p1,@p2,'主','启用')", "tb_o" + R, T, "TBO" + R);
+            Assert.Equal("当前记录已被删除，请重新查询", (string)Call(bll.Post_clientRecord_Delete(U, P, "tb_o" + R, (string)may[1]["ID"]))["msg"]);
             Assert.Equal("账号未查询到商家信息", (string)Call(bll.Post_ClientMoneyRecord_insert(U, P, "2024-05-03", "张三", "1", "tb_none" + R))["msg"]);
         }
 

@@ -433,7 +433,8 @@ namespace BLL
                     return Tools.ModelToJson(ret);
                 }
                 DataTable dt = DAL.Get_ClientRecord_ByID(ID);
-                if (dt == null || dt.Rows.Count == 0)
+                DataTable dtUser = DAL.Get_SysUser_info(AccountNo);
+                if (dt == null || dt.Rows.Count == 0 || dtUser == null || dtUser.Rows.Count == 0 || DataHelper.ToStringNew(dt.Rows[0]["ClientNo"]) != DataHelper.ToStringNew(dtUser.Rows[0]["ClientNo"]))
                 {
                     ret.msg = "当前记录已被删除，请重新查询";
                     ret.isok = "fail";
