@@ -80,6 +80,11 @@ values(@p0,'EPS1','EXS1','EK1','E商家一','E东区','E销售一',@p1,100,0,100
             Assert.Equal("ok", Ok(bll.Post_charge_insert(U, P, "EPS1", "80", "", "现金", "EK1", "Exs1", "E销售一")));
             Assert.Equal(0m, (decimal)Rows(Call(bll.Get_charge_total_detail(U, P, "EPS1")))[0]["BalanceMoney"]);
             Assert.Equal("订单数1/客户数1/总应收(元)0.00", Msg(bll.Get_ClientChargeList_New(U, P, "EK1", "已收款", "", "", "", "", "", "", 0, 10)));
+
+            Sql("insert into WarehouseOutTicket(CustomerCode,TicketCode,OrderTicket,ClientNo,AddDate) values(@p0,'EPS2','EXS2','EK1',@p1)", T, DateTime.Now);
+            Sql("insert into DeliverTicketCodeTotalFee(CustomerCode,TicketCode,OrderTicket,ClientNo,TotalTrueMoney,BalanceMoney) values(@p0,'EPS2','EXS2','EK1',0,100)", T);
+            System.Threading.Tasks.Parallel.For(1, 9, i => new MysqlBLL().Post_charge_insertNew(U, P, "EPS2", "", "EK1", "Exs1", "E销售一", "[{\"Accounttype\":\"现金\",\"TrueMoney\":" + i + "}]"));
+            Assert.Equal(64m, (decimal)Rows(Call(bll.Get_charge_total_detail(U, P, "EPS2")))[0]["BalanceMoney"]);
         }
 
         [Fact]

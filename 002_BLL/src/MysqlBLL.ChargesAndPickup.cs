@@ -93,11 +93,12 @@ namespace BLL
                 }
                 //修改汇总表
 
-                SQLS.Add(CDAL.CommonUpdate_ReturnBathSql("DeliverTicketCodeTotalFee", new Hashtable() {
-                    {"TotalTrueMoney",(DataHelper.ToDecimal(ReceivableTable.Rows[0]["TotalTrueMoney"])+TotalTrueMoney) },
-                    {"BalanceMoney",(DataHelper.ToDecimal(ReceivableTable.Rows[0]["BalanceMoney"])-TotalTrueMoney) } }, new Hashtable() {
-                        { "ClientNo",ClientNO},
-                         { "TicketCode",TicketCode} }, "B0"));
+                SQLS.Add(new BathSqlModel() {
+                    sql = "update DeliverTicketCodeTotalFee set TotalTrueMoney=ISNULL(TotalTrueMoney,0)+@TrueMoney,BalanceMoney=ISNULL(BalanceMoney,0)-@TrueMoney where ClientNo=@ClientNo and TicketCode=@TicketCode",
+                    sps = new System.Data.SqlClient.SqlParameter[] {
+                        new System.Data.SqlClient.SqlParameter("@TrueMoney", TotalTrueMoney),
+                        new System.Data.SqlClient.SqlParameter("@ClientNo", ClientNO ?? ""),
+                        new System.Data.SqlClient.SqlParameter("@TicketCode", TicketCode ?? "") } });
                 //整体事务执行
                 bool result = CDAL.CommonTranBathSqlPar(SQLS);
                 if (result)
