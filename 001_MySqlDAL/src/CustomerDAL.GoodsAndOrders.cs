@@ -285,6 +285,12 @@ values(@CustomerCode,@AccountNo,@GoodsCode,@GoodsName,@AddType,@StoreNo,@AddTime
         #region 下单与修改订单
         public int Post_WareHouseOrderTicketDetail_Insert(WareHouseOrderTicketDetailModel u)
         {
+            BathSqlModel m = Post_WareHouseOrderTicketDetail_Insert_ReturnBathSql(u);
+            return SqlHelper.ExcuteNonQuery(m.sql, CommandType.Text, m.sps);
+        }
+
+        public BathSqlModel Post_WareHouseOrderTicketDetail_Insert_ReturnBathSql(WareHouseOrderTicketDetailModel u)
+        {
             string sql = @"insert into WareHouseOrderTicketDetail (TicketCode,GoodsCode,GoodsName,CagegoryID,CategoryName,ParentCagegoryID,ParentCagegoryName,SpecificationID,DictContent,Quantity,SalePrice,DiscountPrice,SaleAmount,DiscountAmount,Buyprice)
 values(@TicketCode,@GoodsCode,@GoodsName,@CagegoryID,@CategoryName,@ParentCagegoryID,@ParentCagegoryName,@SpecificationID,@DictContent,@Quantity,@SalePrice,@DiscountPrice,@SaleAmount,@DiscountAmount,@Buyprice)";
             SqlParameter[] param = {
@@ -304,13 +310,13 @@ values(@TicketCode,@GoodsCode,@GoodsName,@CagegoryID,@CategoryName,@ParentCagego
                 new SqlParameter("@DiscountAmount", DataHelper.ToDecimal(u.DiscountAmount)),
                 new SqlParameter("@Buyprice", u.Buyprice)
             };
-            return SqlHelper.ExcuteNonQuery(sql, CommandType.Text, param);
+            return new BathSqlModel { sql = sql, sps = param };
         }
 
         /// <summary>
         /// 客户修改未处理订单的合计（折后金额即销售金额）
         /// </summary>
-        public int Post_WareHouseOrderTicket_update(string ticketCode, string TotalQty, string TotalSaleAmount, string des, string TotalServiceCharge, string TotalMoney)
+        public BathSqlModel Post_WareHouseOrderTicket_update_ReturnBathSql(string ticketCode, string TotalQty, string TotalSaleAmount, string des, string TotalServiceCharge, string TotalMoney)
         {
             string sql = @"update WareHouseOrderTicket set TotalQty=@TotalQty,TotalSaleAmount=@TotalSaleAmount,TotalDiscountAmount=@TotalSaleAmount,Note=@Note,
 TotalServiceCharge=@TotalServiceCharge,TotalTrueServiceCharge=@TotalServiceCharge,TotalMoney=@TotalMoney,ModTime=@ModTime
@@ -325,17 +331,17 @@ where TicketCode=@TicketCode and CustomerCode=@CustomerCode and State='未处理
                 new SqlParameter("@TicketCode", ticketCode ?? ""),
                 new SqlParameter("@CustomerCode", _CustomerCode ?? "")
             };
-            return SqlHelper.ExcuteNonQuery(sql, CommandType.Text, param);
+            return new BathSqlModel { sql = sql, sps = param };
         }
 
-        public void Post_wareHouseOrderTicketDetail_delete(string ticketCode)
+        public BathSqlModel Post_wareHouseOrderTicketDetail_delete_ReturnBathSql(string ticketCode)
         {
             string sql = "delete from WareHouseOrderTicketDetail where TicketCode=@TicketCode and TicketCode in (select TicketCode from WareHouseOrderTicket where CustomerCode=@CustomerCode)";
             SqlParameter[] param = {
                 new SqlParameter("@TicketCode", ticketCode ?? ""),
                 new SqlParameter("@CustomerCode", _CustomerCode ?? "")
             };
-            SqlHelper.ExcuteNonQuery(sql, CommandType.Text, param);
+            return new BathSqlModel { sql = sql, sps = param };
         }
         #endregion
 

@@ -547,31 +547,33 @@ namespace BLL
                 w1["TicketCode"] = ticketCode;
                 string ClientNo = CDAL.CommonSingleTableSingleColums("WareHouseOrderTicket", "ClientNo", w1);
 
-                if (DAL.Post_WareHouseOrderTicket_update(ticketCode, TotalQty, TotalSaleAmount, des, TotalServiceCharge, TotalMoney) > 0)
+                List<BathSqlModel> sqls = new List<BathSqlModel>();
+                sqls.Add(DAL.Post_WareHouseOrderTicket_update_ReturnBathSql(ticketCode, TotalQty, TotalSaleAmount, des, TotalServiceCharge, TotalMoney));
+                sqls.Add(DAL.Post_wareHouseOrderTicketDetail_delete_ReturnBathSql(ticketCode));
+                DataTable dt = DAL.Get_GoodsCategory_list();
+                foreach (GoodsDetailsModel m in list)
                 {
-                    DAL.Post_wareHouseOrderTicketDetail_delete(ticketCode);
-                    DataTable dt = DAL.Get_GoodsCategory_list();
-                    foreach (GoodsDetailsModel m in list)
-                    {
-                        if (m.BuyNumber <= 0) { continue; }
-                        WareHouseOrderTicketDetailModel m2 = new WareHouseOrderTicketDetailModel();
-                        m2.TicketCode = ticketCode;
-                        m2.GoodsCode = m.GoodsCode;
-                        m2.GoodsName = m.GoodsName;
-                        m2.ParentCagegoryName = Get_ParentGoodsCategory(m.CategoryName, false, dt);
-                        m2.ParentCagegoryID = Get_ParentGoodsCategory(m.CategoryName, true, dt);
-                        m2.CagegoryID = m.CagegoryID;
-                        m2.CategoryName = m.CategoryName;
-                        m2.SpecificationID = m.DictCode;
-                        m2.DictContent = m.DictContent;
-                        m2.Quantity = m.BuyNumber.ToString();
-                        m2.SalePrice = m.SalePrice.ToString();
-                        m2.SaleAmount = (m.BuyNumber * m.SalePrice).ToString();
-                        m2.DiscountPrice = m.DiscountPrice.ToString();
-                        m2.DiscountAmount = (m.BuyNumber * m.DiscountPrice).ToString();
-                        m2.Buyprice = new MySqlDAL.DAL().GetGoodsBalancePrice(_CustomerCode, m.GoodsCode);
-                        DAL.Post_WareHouseOrderTicketDetail_Insert(m2);
-                    }
+                    if (m.BuyNumber <= 0) { continue; }
+                    WareHouseOrderTicketDetailModel m2 = new WareHouseOrderTicketDetailModel();
+                    m2.TicketCode = ticketCode;
+                    m2.GoodsCode = m.GoodsCode;
+                    m2.GoodsName = m.GoodsName;
+                    m2.ParentCagegoryName = Get_ParentGoodsCategory(m.CategoryName, false, dt);
+                    m2.ParentCagegoryID = Get_ParentGoodsCategory(m.CategoryName, true, dt);
+                    m2.CagegoryID = m.CagegoryID;
+                    m2.CategoryName = m.CategoryName;
+                    m2.SpecificationID = m.DictCode;
+                    m2.DictContent = m.DictContent;
+                    m2.Quantity = m.BuyNumber.ToString();
+                    m2.SalePrice = m.SalePrice.ToString();
+                    m2.SaleAmount = (m.BuyNumber * m.SalePrice).ToString();
+                    m2.DiscountPrice = m.DiscountPrice.ToString();
+                    m2.DiscountAmount = (m.BuyNumber * m.DiscountPrice).ToString();
+                    m2.Buyprice = new MySqlDAL.DAL().GetGoodsBalancePrice(_CustomerCode, m.GoodsCode);
+                    sqls.Add(DAL.Post_WareHouseOrderTicketDetail_Insert_ReturnBathSql(m2));
+                }
+                if (CDAL.CommonTranBathSqlPar(sqls))
+                {
                     model.isok = "ok";
                     model.msg = "";
                     model.result = "修改订单成功,订单号为:" + ticketCode;
