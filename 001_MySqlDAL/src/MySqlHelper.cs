@@ -449,9 +449,8 @@ namespace MySqlDAL
             }
             catch (Exception e)
             {
-                // On failure this overload returns the exception message as if it were the value,
-                // so callers must not treat every non-empty result as data.
-                return e.Message;
+                // As in the overload above, a failure comes back as "".
+                return "";
             }
             finally
             {
