@@ -1,5 +1,4 @@
 using System;
-using System.Configuration;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
@@ -48,7 +47,7 @@ namespace Web
         {
             GraspPayData data = new Notify(new HttpContextWrapper(context)).GetNotifyData();
             var priv = data.getDic(DataHelper.ToStringNew(data.GetValue("mer_priv")));
-            return new BLL.WxHelpBLL().QueryOrder(priv["CustomerCode"], ConfigurationManager.AppSettings["InterfacePassword"], "",
+            return new BLL.WxHelpBLL().QueryOrder(priv["CustomerCode"], BLL.Tools.InterfacePassword, "",
                 DataHelper.ToStringNew(data.GetValue("req_date")), priv["lsh"], priv["TicketCode"], "通知");
         }
 
