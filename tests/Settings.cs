@@ -1,6 +1,10 @@
 using System;
 using System.Runtime.CompilerServices;
 
+// Test classes run one after another: under Mono, classes loading System.Data at once can fail with "Method has zero rva" or crash the test host,
+// and the stock-out ticket number is taken from the highest one of the day across tenants.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace System.Runtime.CompilerServices
 {
     [AttributeUsage(AttributeTargets.Method)]
