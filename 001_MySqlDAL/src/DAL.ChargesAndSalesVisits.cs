@@ -264,6 +264,20 @@ where a.TicketCode=@TicketCode and a.CustomerCode=@CustomerCode order by b.Goods
         }
 
         /// <summary>
+        /// 应收汇总按收款金额累加实收、冲减余额（在语句里相加，同时的收款都计入）
+        /// </summary>
+        public BathSqlModel Post_DeliverTicketCodeTotalFee_AddTrueMoney_ReturnBathSql(string ClientNO, string TicketCode, decimal TrueMoney)
+        {
+            string sql = "update DeliverTicketCodeTotalFee set TotalTrueMoney=ISNULL(TotalTrueMoney,0)+@TrueMoney,BalanceMoney=ISNULL(BalanceMoney,0)-@TrueMoney where ClientNo=@ClientNo and TicketCode=@TicketCode";
+            SqlParameter[] param = {
+                new SqlParameter("@TrueMoney", TrueMoney),
+                new SqlParameter("@ClientNo", ClientNO ?? ""),
+                new SqlParameter("@TicketCode", TicketCode ?? "")
+            };
+            return new BathSqlModel { sql = sql, sps = param };
+        }
+
+        /// <summary>
         /// 单笔收款：记一条收款明细（商家信息取自应收汇总），并在同一事务里冲减应收余额
         /// </summary>
         public void Post_charge_insert(string TicketCode, string TrueMoney, string description, string Accounttype, string ClientNO, string UserID, string yhUserName)

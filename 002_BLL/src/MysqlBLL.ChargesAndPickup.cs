@@ -93,12 +93,7 @@ namespace BLL
                 }
                 //修改汇总表
 
-                SQLS.Add(new BathSqlModel() {
-                    sql = "update DeliverTicketCodeTotalFee set TotalTrueMoney=ISNULL(TotalTrueMoney,0)+@TrueMoney,BalanceMoney=ISNULL(BalanceMoney,0)-@TrueMoney where ClientNo=@ClientNo and TicketCode=@TicketCode",
-                    sps = new System.Data.SqlClient.SqlParameter[] {
-                        new System.Data.SqlClient.SqlParameter("@TrueMoney", TotalTrueMoney),
-                        new System.Data.SqlClient.SqlParameter("@ClientNo", ClientNO ?? ""),
-                        new System.Data.SqlClient.SqlParameter("@TicketCode", TicketCode ?? "") } });
+                SQLS.Add(DAL.Post_DeliverTicketCodeTotalFee_AddTrueMoney_ReturnBathSql(ClientNO, TicketCode, TotalTrueMoney));
                 //整体事务执行
                 bool result = CDAL.CommonTranBathSqlPar(SQLS);
                 if (result)
